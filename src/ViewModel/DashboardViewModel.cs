@@ -308,7 +308,7 @@ namespace Cyretra.Backup.Uil.MiBackup.ViewModel {
         /// </summary>
         public bool FaltaAutorizarDestinos {
             get {                
-                return Destinos.Count(c => c.RequiereAutorizacion && (c.Tipo == eTipoDestinoDeRespaldo.Dropbox || c.Tipo == eTipoDestinoDeRespaldo.GoogleDrive)) > 0;
+                return Destinos.Count(c => c.RequiereAutorizacion && (c.Tipo == eTipoDestinoDeRespaldo.DropBox || c.Tipo == eTipoDestinoDeRespaldo.GoogleDrive)) > 0;
             }
         }
 

@@ -140,7 +140,7 @@ namespace Cyretra.Backup.Uil.MiBackup.ViewModel {
                 } else {
                     // Zip backups cannot be restored from here, only with the vendor's own
                     // utility.
-                    if (CurrentItem.TipoDeRespaldo == eTipoDeRespaldo.Zip) {
+                    if (CurrentItem.TipoDeRespaldo == eTipoDeRespaldo.CompresorZip) {
                         LibCyretra.Aos.UI.Mvvm.Messaging.LibMessages.MessageBox.Alert(this, "Los archivos de respaldo .zip sólo pueden ser restaurados por el utilitario provisto por " + LibCyretra.Aos.DefGen.LibDefGen.CyretraName(), ModuleName);
                     } else {
                         RestaurarRespaldoViewModel vRestaurar = new RestaurarRespaldoViewModel(CurrentItem.GetModel());

@@ -154,11 +154,11 @@ namespace Cyretra.Backup.Uil.MiBackup.ViewModel {
                 if (Destino != null) {
                     // Any destination not listed here gets no icon.
                     switch (Destino) {
-                        case eTipoDestinoDeRespaldo.OneDrive:
+                        case eTipoDestinoDeRespaldo.MicrosoftOneDrive:
                             return new Uri("/Cyretra.Backup.Uil.MiBackup;component/Images/fa_onedrive_blue.png", UriKind.Relative);
                         case eTipoDestinoDeRespaldo.GoogleDrive:
                             return new Uri("/Cyretra.Backup.Uil.MiBackup;component/Images/fa_googledrive_blue.png", UriKind.Relative);
-                        case eTipoDestinoDeRespaldo.Dropbox:
+                        case eTipoDestinoDeRespaldo.DropBox:
                             return new Uri("/Cyretra.Backup.Uil.MiBackup;component/Images/fa_dropbox_blue.png", UriKind.Relative);
                         case eTipoDestinoDeRespaldo.FTP:
                             return new Uri("/Cyretra.Backup.Uil.MiBackup;component/Images/fa_ftp_blue.png", UriKind.Relative);

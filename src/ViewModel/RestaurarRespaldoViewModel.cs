@@ -207,9 +207,9 @@ namespace Cyretra.Backup.Uil.MiBackup.ViewModel {
                 // null, and the completed handler then reports that the download failed.
                 _Worker.DoWork += (s, e) => {
                     if (this.RespaldoModel.DestinoAsEnum == eTipoDestinoDeRespaldo.DropBox ||
-                        this.RespaldoModel.DestinoAsEnum == eTipoDestinoDeRespaldo.OneDrive) {
+                        this.RespaldoModel.DestinoAsEnum == eTipoDestinoDeRespaldo.MicrosoftOneDrive) {
                         e.Result = DescargarRespaldoDesdeLaNube(vDestino);
-                    } else if (this.RespaldoModel.DestinoAsEnum == eTipoDestinoDeRespaldo.UnidadDeRed) {
+                    } else if (this.RespaldoModel.DestinoAsEnum == eTipoDestinoDeRespaldo.Local) {
                         e.Result = DescargarDesdeUnidadDeRed();
                     }
                 };
@@ -223,7 +223,7 @@ namespace Cyretra.Backup.Uil.MiBackup.ViewModel {
                     if (e.Error != null) {
                         LibMessages.RaiseError.ShowError(e.Error, ModuleName);
                     } else if (LibString.IsNullOrEmpty(RespaldoDescargado, true)) {
-                        if (Destino == eTipoDestinoDeRespaldo.UnidadDeRed) {
+                        if (Destino == eTipoDestinoDeRespaldo.Local) {
                             LibMessages.MessageBox.Alert(this, "El archivo de respaldo ya no existe en la unidad de red.", ModuleName);
                         } else {
                             LibMessages.MessageBox.Alert(this, "No se pudo descargar el archivo de respaldo.", ModuleName);

@@ -592,7 +592,7 @@ namespace Cyretra.Backup.Uil.MiBackup.ViewModel {
                     } else {
                         SqlConnectionStringBuilder vCnn = new SqlConnectionStringBuilder(new LibAppConfig().ReadCnn());
                         string vInstanceName = string.Empty;
-                        var vDefaultDataSource = vCnn.DataSource.Split(@"\");
+                        var vDefaultDataSource = vCnn.DataSource.Split('\\');
                         if (vDefaultDataSource != null && vDefaultDataSource.Length > 1) {
                             vInstanceName = vDefaultDataSource[1];
                         }
