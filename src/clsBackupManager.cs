@@ -47,8 +47,7 @@ namespace Cyretra.Backup.Uil.MiBackup
 				}
 				_ProgressValue = 0;
 				foreach (string vDatabase in valDatabases) {
-					// vResult starts true and is only OR-ed, so this break never fires once the
-					// loop starts.
+					// A database that could not be backed up stops the remaining ones.
 					if (!vResult) {
 						break;
 					} else {
@@ -67,14 +66,14 @@ namespace Cyretra.Backup.Uil.MiBackup
 							// notified.
 							throw new LibCyretra.Aos.Catching.CyretraAlertException(vMsg);
 						}
-						vResult |= await BackupDatabase(vDatabase, vRutaLocalDeRespaldo, valTipoDeRespaldo);
+						vResult = await BackupDatabase(vDatabase, vRutaLocalDeRespaldo, valTipoDeRespaldo);
 						if (vResult) {
 							vRespaldoAlMenosUna = true;
 						}
 					}
 				}
 			}
-			// Null or empty input is the only path that returns false.
+			// False for null or empty input, or when no database was backed up.
 			return vResult || vRespaldoAlMenosUna;
 		}
 
@@ -135,15 +134,16 @@ namespace Cyretra.Backup.Uil.MiBackup
 
 		public static string GetRutaLocalDeRespaldo() {
 
-			// Default is a folder on the root of the Program Files drive, e.g. C:\Cyretra
-			// Software\<program>; used only when no current settings row is found.
-			string vRutaLocalDeRespaldo = Path.Combine(Directory.GetDirectoryRoot(Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles)), "Cyretra Software", LibDefGen.ProgramInfo.ProgramName);
-
+			string vRutaLocalDeRespaldo;
 			LibGpParams vParams = new LibGpParams();
 			vParams.AddInInteger("Secuencial", 1);
 			IMiBackupSttsPdn vPdn = new clsMiBackupSttsNav();
 			if (vPdn.ChooseCurrent()) {
 				vRutaLocalDeRespaldo = LibGlobalValues.Instance.GetAppMemInfo().GlobalValuesGetString("MiBackupStts", "RutaLocalDeRespaldo");
+			} else {
+				// Default is a folder on the root of the Program Files drive, e.g. C:\Cyretra
+				// Software\<program>; used only when no current settings row is found.
+				vRutaLocalDeRespaldo = Path.Combine(Directory.GetDirectoryRoot(Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles)), "Cyretra Software", LibDefGen.ProgramInfo.ProgramName);
 			}
 			return vRutaLocalDeRespaldo;
 		}
@@ -153,12 +153,12 @@ namespace Cyretra.Backup.Uil.MiBackup
 				long vTotalHDDAvailableFreeSpace = GetTotalHDDAvailableFreeSpace(valRutaLocalDeRespaldo);
 				// Sizes are whole GB; a -1 from an unmatched drive counts as below the minimum.
 				if (vTotalHDDAvailableFreeSpace <= MinimunHDDFreeSpaceRequired) {
-					var vBorrarArchivoViejo = LibAppSettings.ReadAppSettingsKey("BORRARRESPALDOSVIEJOS");
+					var vBorrarArchivoViejo = LibGlobalValues.Instance.GetAppMemInfo().GlobalValuesGetString("MiBackupStts", "BorrarRespaldosViejos");
 					// With the setting absent, no files are deleted and free space is rechecked.
 					if (!LibString.IsNullOrEmpty(vBorrarArchivoViejo, true)) {
 						// Setting present but false skips the check entirely and allows the
 						// backup.
-						if (LibConvert.SNToBool(LibAppSettings.ReadAppSettingsKey("BORRARRESPALDOSVIEJOS"))) {
+						if (LibConvert.SNToBool(vBorrarArchivoViejo)) {
 							// Counts every .bak except the 3 most recently accessed for this
 							// database.
 							double vReleasableSpace = GetTotalReleasableSpace(valRutaLocalDeRespaldo, valDatabase, 3);
