@@ -11,6 +11,7 @@ namespace Cyretra.Backup.Brl.MiBackup {
         /// </summary>
         bool InsertDefaultRecord();
         string GetSiglasDelProgramaSegunBaseDeDatos(string valBaseDeDatos);
+        string[] ObtenerProgramaSegunBaseDeDatos(string valBaseDeDatos);
         string[] GetBasesDeDatosDelServidor(string valServidor, bool valUseSqlAuthentication, string valUsuario, string valClave);
     }
 }

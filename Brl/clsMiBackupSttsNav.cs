@@ -13,7 +13,7 @@ namespace Cyretra.Backup.Brl.MiBackup {
             "TelefonoParaNotificaciones", "NombreOperador", "FechaUltimaModificacion" };
         const string _Select = "SELECT * FROM MiBackupStts";
         const string _TablaProgramaCyretra = "ProgramaCyretra";
-        const string _ColumnaSiglas = "Siglas";
+        static readonly string[] _ColumnasDelPrograma = { "Siglas", "VersionDelPrograma", "VersionDeBaseDeDatos" };
         #endregion //Variables
 
         #region ILibBusinessComponentWithSearch
@@ -85,36 +85,40 @@ namespace Cyretra.Backup.Brl.MiBackup {
             });
         }
 
-        /// <summary>
-        /// Siglas of the table ProgramaCyretra of valBaseDeDatos, read with Windows
-        /// authentication on the instance that the current task gives for it (else the first of
-        /// its databases), or else on the program's own instance; empty when it cannot be read.
-        /// </summary>
         public string GetSiglasDelProgramaSegunBaseDeDatos(string valBaseDeDatos) {
+            return ObtenerProgramaSegunBaseDeDatos(valBaseDeDatos)[0];
+        }
+
+        /// <summary>
+        /// Siglas, VersionDelPrograma and VersionDeBaseDeDatos of the table ProgramaCyretra of
+        /// valBaseDeDatos, read with Windows authentication on the instance that the current task
+        /// gives for it (else the first of its databases), or else on the program's own instance;
+        /// empty texts when they cannot be read.
+        /// </summary>
+        public string[] ObtenerProgramaSegunBaseDeDatos(string valBaseDeDatos) {
+            string[] vResult = { string.Empty, string.Empty, string.Empty };
             if (string.IsNullOrWhiteSpace(valBaseDeDatos)) {
-                return string.Empty;
+                return vResult;
             }
             try {
                 using (NpgsqlConnection vCnn = clsBrlLibs.AbrirConexion(ServidorDeLaBaseDeDatos(valBaseDeDatos), valBaseDeDatos, false, null, null)) {
                     string vTabla = TablaProgramaCyretra(vCnn);
                     if (vTabla == null) {
-                        return string.Empty;
+                        return vResult;
                     }
                     using (NpgsqlCommand vCmd = new NpgsqlCommand("SELECT * FROM public." + clsBrlLibs.QuoteIdentifier(vTabla) + " LIMIT 1", vCnn))
                     using (NpgsqlDataReader vReader = vCmd.ExecuteReader()) {
-                        if (!vReader.Read()) {
-                            return string.Empty;
+                        if (vReader.Read()) {
+                            // GetOrdinal falls back to a case-insensitive match (Siglas or siglas).
+                            vResult = _ColumnasDelPrograma.Select(c => vReader[c] == DBNull.Value ? string.Empty : Convert.ToString(vReader[c]).Trim()).ToArray();
                         }
-                        // GetOrdinal falls back to a case-insensitive match (Siglas or siglas).
-                        object vSiglas = vReader[_ColumnaSiglas];
-                        return vSiglas == DBNull.Value ? string.Empty : Convert.ToString(vSiglas).Trim();
                     }
                 }
             } catch (AccessViolationException) {
                 throw;
             } catch (Exception) {
-                return string.Empty;
             }
+            return vResult;
         }
 
         /// <summary>

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using Cyretra.Backup.Brl.MiBackup;
 using Cyretra.Backup.Ccl.MiBackup;
+using Cyretra.Backup.Uil.MiBackup;
 using LibCyretra.Aos.Base;
 using LibCyretra.Aos.UI.Mvvm.Messaging;
 using Npgsql;
@@ -27,6 +28,18 @@ namespace MiBackup.Tests {
             LibMessages.MessageBox.Register((t, m, c) => { lock (Mensajes) { Mensajes.Add(m); } return Respuesta; });
             LibMessages.RaiseError.Register((e, m) => { lock (Errores) { Errores.Add(e); } });
             LibMessages.EditViewModel.Register(vm => false);
+            clsProcesosDeNegocio.Registrar();
+        }
+
+        /// <summary>
+        /// Waits, at most ten seconds, for what a process does in the background.
+        /// </summary>
+        protected static bool Esperar(Func<bool> valCondicion) {
+            var vReloj = System.Diagnostics.Stopwatch.StartNew();
+            while (!valCondicion() && vReloj.Elapsed.TotalSeconds < 10) {
+                System.Threading.Thread.Sleep(50);
+            }
+            return valCondicion();
         }
 
         protected static void Ejecutar(string valSql, string valBaseDeDatos) {

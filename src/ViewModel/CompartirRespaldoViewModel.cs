@@ -2,7 +2,12 @@ using Cyretra.Backup.Ccl.MiBackup;
 using LibCyretra.Aos.UI.Mvvm;
 using LibCyretra.Aos.UI.Mvvm.Command;
 using LibCyretra.Aos.UI.Mvvm.Ribbon;
+using LibCyretra.Aos.Base;
+using LibCyretra.Aos.UI.Mvvm.Messaging;
+using Newtonsoft.Json;
 using System;
+using System.Net.Http;
+using System.Text;
 using System.Windows;
 
 namespace Cyretra.Backup.Uil.MiBackup.ViewModel
@@ -98,8 +103,27 @@ namespace Cyretra.Backup.Uil.MiBackup.ViewModel
             return true;
         }
 
-        private void ExecuteCompartirCommand()
+        /// <summary>
+        /// Sends the link and the message to the portal; the dialog then closes as accepted.
+        /// </summary>
+        private async void ExecuteCompartirCommand()
         {
+            try
+            {
+                using (HttpClient vClient = new HttpClient())
+                {
+                    vClient.BaseAddress = new Uri(DashboardViewModel.GetServerUrl());
+                    string vJson = JsonConvert.SerializeObject(new { enlace = Enlace, mensaje = Mensaje, idFiscal = LibGlobalValues.Instance.GetAppMemInfo().GlobalValuesGetString("MiBackupStts", "IdFiscalDelCliente") });
+                    HttpResponseMessage vResponse = await vClient.PostAsync("api/mibackup/share", new StringContent(vJson, Encoding.UTF8, "application/json"));
+                    vResponse.EnsureSuccessStatusCode();
+                }
+                DialogResult = true;
+                RaiseRequestCloseEvent();
+            }
+            catch (Exception vEx)
+            {
+                LibMessages.RaiseError.ShowError(vEx, ModuleName);
+            }
         }
 
         private LibRibbonControlData CompartirRibbonButton()

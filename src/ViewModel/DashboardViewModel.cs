@@ -302,13 +302,13 @@ namespace Cyretra.Backup.Uil.MiBackup.ViewModel {
             }
         }
         /// <summary>
-        /// Only Dropbox and Google Drive destinations that require authorization count. Destinos
+        /// Only cloud destinations (OneDrive, Google Drive, Dropbox) that require authorization count. Destinos
         /// must not be null here; ActualizarStatus only reads this after FaltaConfigurarDestinos
         /// has ruled that out.
         /// </summary>
         public bool FaltaAutorizarDestinos {
             get {                
-                return Destinos.Count(c => c.RequiereAutorizacion && (c.Tipo == eTipoDestinoDeRespaldo.DropBox || c.Tipo == eTipoDestinoDeRespaldo.GoogleDrive)) > 0;
+                return Destinos.Count(c => c.RequiereAutorizacion && (c.Tipo == eTipoDestinoDeRespaldo.MicrosoftOneDrive || c.Tipo == eTipoDestinoDeRespaldo.DropBox || c.Tipo == eTipoDestinoDeRespaldo.GoogleDrive)) > 0;
             }
         }
 

@@ -203,11 +203,12 @@ namespace Cyretra.Backup.Uil.MiBackup.ViewModel {
 
                 _Worker = new BackgroundWorker();
                 _Worker.WorkerSupportsCancellation = true;
-                // Any destination other than DropBox, OneDrive or UnidadDeRed leaves e.Result
-                // null, and the completed handler then reports that the download failed.
+                // Any destination other than DropBox, OneDrive, Google Drive or a folder leaves
+                // e.Result null, and the completed handler then reports that the download failed.
                 _Worker.DoWork += (s, e) => {
                     if (this.RespaldoModel.DestinoAsEnum == eTipoDestinoDeRespaldo.DropBox ||
-                        this.RespaldoModel.DestinoAsEnum == eTipoDestinoDeRespaldo.MicrosoftOneDrive) {
+                        this.RespaldoModel.DestinoAsEnum == eTipoDestinoDeRespaldo.MicrosoftOneDrive ||
+                        this.RespaldoModel.DestinoAsEnum == eTipoDestinoDeRespaldo.GoogleDrive) {
                         e.Result = DescargarRespaldoDesdeLaNube(vDestino);
                     } else if (this.RespaldoModel.DestinoAsEnum == eTipoDestinoDeRespaldo.Local) {
                         e.Result = DescargarDesdeUnidadDeRed();
@@ -216,13 +217,11 @@ namespace Cyretra.Backup.Uil.MiBackup.ViewModel {
                 // RunWorkerCompleted runs on the UI thread, so it can show message boxes and close
                 // the dialog. IsDownloading is cleared at the end of every branch.
                 _Worker.RunWorkerCompleted += (s, e) => {
-                    // e.Result is read before e.Error is checked. Reading Result after a failure
-                    // throws, so this line depends on the order of the statements.
-                    RespaldoDescargado = e.Result as string;
-
+                    // e.Result may be read only when there is no e.Error: after a failure it
+                    // throws.
                     if (e.Error != null) {
                         LibMessages.RaiseError.ShowError(e.Error, ModuleName);
-                    } else if (LibString.IsNullOrEmpty(RespaldoDescargado, true)) {
+                    } else if (LibString.IsNullOrEmpty(RespaldoDescargado = e.Result as string, true)) {
                         if (Destino == eTipoDestinoDeRespaldo.Local) {
                             LibMessages.MessageBox.Alert(this, "El archivo de respaldo ya no existe en la unidad de red.", ModuleName);
                         } else {
@@ -322,9 +321,8 @@ namespace Cyretra.Backup.Uil.MiBackup.ViewModel {
 
             while (vContinueDownloading && !_Worker.CancellationPending) ;
 
-            // Returns the message result even after a cancellation. Because the dialog is closing
-            // by then, that value is not used.
-            return vMessage.Result as string;
+            // After a cancellation the dialog is closing, so nothing is handed back.
+            return vResult;
         }
 
         private void RestaurarRepaldo(string valFilePath) {
