@@ -29,12 +29,13 @@ namespace Cyretra.Backup.Uil.MiBackup {
 
 		/// <summary>
 		/// Calls the message's Callback once valProceso is done, with its result or null when it
-		/// failed.
+		/// failed. The process runs off the caller's thread, so that waiting for it on the window's
+		/// thread does not block its continuations.
 		/// </summary>
 		static void Completar(LibBusinessProcessMessage valMessage, Func<Task<object>> valProceso) {
 			object vResult = null;
 			try {
-				vResult = valProceso().GetAwaiter().GetResult();
+				vResult = Task.Run(valProceso).GetAwaiter().GetResult();
 			} catch (AccessViolationException) {
 				throw;
 			} catch (Exception) {
