@@ -31,13 +31,7 @@ namespace Cyretra.Backup.Brl.MiBackup {
         }
 
         public bool DoAction(IList<Bitacora> refRecord, eAccionSR valAction) {
-            return clsBrlDb.EnTransaccion((vCnn, vTrn) => {
-                bool vResult = true;
-                foreach (Bitacora vItem in refRecord) {
-                    vResult &= Grabar(vCnn, vTrn, vItem, valAction);
-                }
-                return vResult;
-            });
+            return clsBrlDb.GrabarEnTransaccion(refRecord, (vCnn, vTrn, vItem) => Grabar(vCnn, vTrn, vItem, valAction));
         }
 
         public bool CanBeChoosen(IList<Bitacora> valRecord, eAccionSR valAction) {

@@ -154,6 +154,13 @@ namespace Cyretra.Backup.Brl.MiBackup {
         /// <summary>
         /// Runs valAccion in one transaction, committed when it returns without an exception.
         /// </summary>
+        /// <summary>
+        /// Writes every record in one transaction; true when each was written.
+        /// </summary>
+        internal static bool GrabarEnTransaccion<T>(IList<T> valRegistros, Func<NpgsqlConnection, NpgsqlTransaction, T, bool> valGrabar) {
+            return EnTransaccion((vCnn, vTrn) => valRegistros.Aggregate(true, (vResult, vItem) => valGrabar(vCnn, vTrn, vItem) & vResult));
+        }
+
         internal static T EnTransaccion<T>(Func<NpgsqlConnection, NpgsqlTransaction, T> valAccion) {
             using (NpgsqlConnection vCnn = Abrir())
             using (NpgsqlTransaction vTrn = vCnn.BeginTransaction()) {

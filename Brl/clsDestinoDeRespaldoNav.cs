@@ -31,13 +31,7 @@ namespace Cyretra.Backup.Brl.MiBackup {
         }
 
         public bool DoAction(IList<DestinoDeRespaldo> refRecord, eAccionSR valAction) {
-            return clsBrlDb.EnTransaccion((vCnn, vTrn) => {
-                bool vResult = true;
-                foreach (DestinoDeRespaldo vItem in refRecord) {
-                    vResult &= Grabar(vCnn, vTrn, vItem, valAction);
-                }
-                return vResult;
-            });
+            return clsBrlDb.GrabarEnTransaccion(refRecord, (vCnn, vTrn, vItem) => Grabar(vCnn, vTrn, vItem, valAction));
         }
 
         /// <summary>

@@ -36,13 +36,7 @@ namespace Cyretra.Backup.Brl.MiBackup {
         /// An insert with Secuencial 0 stores Secuencial 1, the one settings row.
         /// </summary>
         public bool DoAction(IList<MiBackupStts> refRecord, eAccionSR valAction) {
-            return clsBrlDb.EnTransaccion((vCnn, vTrn) => {
-                bool vResult = true;
-                foreach (MiBackupStts vItem in refRecord) {
-                    vResult &= Grabar(vCnn, vTrn, vItem, valAction);
-                }
-                return vResult;
-            });
+            return clsBrlDb.GrabarEnTransaccion(refRecord, (vCnn, vTrn, vItem) => Grabar(vCnn, vTrn, vItem, valAction));
         }
 
         public bool CanBeChoosen(IList<MiBackupStts> valRecord, eAccionSR valAction) {

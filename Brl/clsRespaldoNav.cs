@@ -33,13 +33,7 @@ namespace Cyretra.Backup.Brl.MiBackup {
         /// An insert with an empty ID gives the record a new GUID.
         /// </summary>
         public bool DoAction(IList<Respaldo> refRecord, eAccionSR valAction) {
-            return clsBrlDb.EnTransaccion((vCnn, vTrn) => {
-                bool vResult = true;
-                foreach (Respaldo vItem in refRecord) {
-                    vResult &= Grabar(vCnn, vTrn, vItem, valAction);
-                }
-                return vResult;
-            });
+            return clsBrlDb.GrabarEnTransaccion(refRecord, (vCnn, vTrn, vItem) => Grabar(vCnn, vTrn, vItem, valAction));
         }
 
         public bool CanBeChoosen(IList<Respaldo> valRecord, eAccionSR valAction) {

@@ -56,13 +56,7 @@ namespace Cyretra.Backup.Brl.MiBackup {
         /// set to the task's ID and the database rows numbered 1, 2, ... in Consecutivo.
         /// </summary>
         public bool DoAction(IList<TareaProgramada> refRecord, eAccionSR valAction) {
-            return clsBrlDb.EnTransaccion((vCnn, vTrn) => {
-                bool vResult = true;
-                foreach (TareaProgramada vItem in refRecord) {
-                    vResult &= Grabar(vCnn, vTrn, vItem, valAction);
-                }
-                return vResult;
-            });
+            return clsBrlDb.GrabarEnTransaccion(refRecord, (vCnn, vTrn, vItem) => Grabar(vCnn, vTrn, vItem, valAction));
         }
 
         public bool CanBeChoosen(IList<TareaProgramada> valRecord, eAccionSR valAction) {
