@@ -27,7 +27,9 @@ namespace MiBackup.Tests {
                 Thread.Sleep(1500);
                 vErrorSinSeleccion = vTarea.Error;
                 Assert.Equal(Servidor, vTarea.Servidor);
-                vTarea.ArrayBasesDeDatos.Single(b => b.Name == "mbk_nomina").IsChecked = true;
+                DatabaseViewModel vNomina = vTarea.ArrayBasesDeDatos.Single(b => b.Name == "mbk_nomina");
+                Assert.Equal("Nómina (mbk_nomina)", vNomina.ProgramName);
+                vNomina.IsChecked = true;
                 vTarea.DestinoDeRespaldoManager.Single().Seleccionado = true;
                 vTarea.RespaldarLunes = true;
                 vTarea.RespaldarJueves = true;
