@@ -205,9 +205,13 @@ namespace MiBackup.Tests {
                 new clsBitacoraNav().InsertarBitacora(new Bitacora() { Fecha = DateTime.Now.AddDays(-8), BaseDeDatos = "ventas", TipoDeEventoAsEnum = eTipoDeEvento.SubidaALaNube, ResultadoAsEnum = eResultado.Exito });
                 Assert.Equal(eStatusDashboard.Alerta, vStatus());
 
-                DestinoDeRespaldoViewModel vUso = vDashboard.Destinos.Single();
+                DestinoDeRespaldoViewModel vUso = vDashboard.Destinos.First();
                 Assert.Equal(1, vUso.TotalRespaldos);
                 Assert.Equal(ServidorWeb.CuotaPorDefecto - 1000, vUso.EspacioDisponible);
+                Destino(eTipoDestinoDeRespaldo.Local, _Carpeta);
+                Assert.Equal(eStatusDashboard.Alerta, vStatus());
+                Assert.Equal(1, vDashboard.Destinos.Last().TotalRespaldos);
+                Assert.True(vDashboard.Destinos.Last().EspacioDisponible > 0);
                 Assert.Equal("Versión nueva", vDashboard.Noticias.Single().Titulo);
                 Assert.False(vDashboard.NoHayNoticias);
             } finally {
