@@ -173,24 +173,27 @@ namespace Cyretra.Backup.Brl.MiBackup {
 
         #region Sql
         /// <summary>
-        /// INSERT of valColumnas (parameters of the same names) with fldTimeStamp from the
-        /// sequence, returning valRetorno.
+        /// Writes one row of valTabla as valAction says: an insert of valColumnas (parameters of
+        /// the same names) or an update by the key valClave, each with a new fldTimeStamp from the
+        /// sequence, or a delete by the key. Returns the row's key and fldTimeStamp as written (for
+        /// a delete, as they were), or null when no row was written.
         /// </summary>
-        internal static string SqlInsertar(string valTabla, string[] valColumnas, string valRetorno) {
-            return "INSERT INTO " + valTabla + " (" + string.Join(", ", valColumnas) + ", fldTimeStamp) VALUES (@"
-                + string.Join(", @", valColumnas) + ", " + _Secuencia + ") RETURNING " + valRetorno;
-        }
-
-        /// <summary>
-        /// UPDATE of valColumnas by the key valClave with a new fldTimeStamp, returning it.
-        /// </summary>
-        internal static string SqlModificar(string valTabla, string[] valColumnas, string valClave) {
-            return "UPDATE " + valTabla + " SET " + string.Join(", ", valColumnas.Where(c => c != valClave).Select(c => c + " = @" + c))
-                + ", fldTimeStamp = " + _Secuencia + " WHERE " + valClave + " = @" + valClave + " RETURNING fldTimeStamp";
-        }
-
-        internal static bool EsInsertar(eAccionSR valAction) {
-            return valAction == eAccionSR.Insertar;
+        internal static object[] GrabarFila(NpgsqlConnection valCnn, NpgsqlTransaction valTrn, eAccionSR valAction, string valTabla, string[] valColumnas, string valClave, NpgsqlParameter[] valParametros) {
+            string vSql;
+            if (valAction == eAccionSR.Insertar) {
+                vSql = "INSERT INTO " + valTabla + " (" + string.Join(", ", valColumnas) + ", fldTimeStamp) VALUES (@" + string.Join(", @", valColumnas) + ", " + _Secuencia + ")";
+            } else if (EsModificar(valAction)) {
+                vSql = "UPDATE " + valTabla + " SET " + string.Join(", ", valColumnas.Where(c => c != valClave).Select(c => c + " = @" + c))
+                    + ", fldTimeStamp = " + _Secuencia + " WHERE " + valClave + " = @" + valClave;
+            } else if (valAction == eAccionSR.Eliminar) {
+                vSql = "DELETE FROM " + valTabla + " WHERE " + valClave + " = @" + valClave;
+            } else {
+                return null;
+            }
+            using (NpgsqlCommand vCmd = Comando(valCnn, valTrn, vSql + " RETURNING " + valClave + ", fldTimeStamp", valParametros))
+            using (NpgsqlDataReader vReader = vCmd.ExecuteReader()) {
+                return vReader.Read() ? new[] { vReader.GetValue(0), vReader.GetValue(1) } : null;
+            }
         }
 
         internal static bool EsModificar(eAccionSR valAction) {

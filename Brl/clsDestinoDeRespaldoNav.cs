@@ -66,27 +66,12 @@ namespace Cyretra.Backup.Brl.MiBackup {
 
         #region Metodos
         static bool Grabar(NpgsqlConnection valCnn, NpgsqlTransaction valTrn, DestinoDeRespaldo valItem, eAccionSR valAction) {
-            if (clsBrlDb.EsInsertar(valAction)) {
-                using (NpgsqlCommand vCmd = clsBrlDb.Comando(valCnn, valTrn, clsBrlDb.SqlInsertar("DestinoDeRespaldo", _Columnas, "Consecutivo, fldTimeStamp"), Parametros(valItem)))
-                using (NpgsqlDataReader vReader = vCmd.ExecuteReader()) {
-                    vReader.Read();
-                    valItem.Consecutivo = vReader.GetInt32(0);
-                    valItem.fldTimeStamp = vReader.GetInt64(1);
-                }
-                return true;
+            object[] vFila = clsBrlDb.GrabarFila(valCnn, valTrn, valAction, "DestinoDeRespaldo", _Columnas, "Consecutivo", Parametros(valItem));
+            if (vFila != null) {
+                valItem.Consecutivo = (int)vFila[0];
+                valItem.fldTimeStamp = (long)vFila[1];
             }
-            if (clsBrlDb.EsModificar(valAction)) {
-                object vTimeStamp = clsBrlDb.Escalar(valCnn, valTrn, clsBrlDb.SqlModificar("DestinoDeRespaldo", _Columnas, "Consecutivo"), Parametros(valItem));
-                if (vTimeStamp == null) {
-                    return false;
-                }
-                valItem.fldTimeStamp = (long)vTimeStamp;
-                return true;
-            }
-            if (valAction == eAccionSR.Eliminar) {
-                return clsBrlDb.Ejecutar(valCnn, valTrn, "DELETE FROM DestinoDeRespaldo WHERE Consecutivo = @Consecutivo", clsBrlDb.Prm("Consecutivo", valItem.Consecutivo)) > 0;
-            }
-            return false;
+            return vFila != null;
         }
 
         static NpgsqlParameter[] Parametros(DestinoDeRespaldo valItem) {

@@ -192,24 +192,14 @@ namespace Cyretra.Backup.Brl.MiBackup {
         }
 
         static bool Grabar(NpgsqlConnection valCnn, NpgsqlTransaction valTrn, MiBackupStts valItem, eAccionSR valAction) {
-            object vTimeStamp;
-            if (clsBrlDb.EsInsertar(valAction)) {
-                if (valItem.Secuencial <= 0) {
-                    valItem.Secuencial = 1;
-                }
-                vTimeStamp = clsBrlDb.Escalar(valCnn, valTrn, clsBrlDb.SqlInsertar("MiBackupStts", _Columnas, "fldTimeStamp"), Parametros(valItem));
-            } else if (clsBrlDb.EsModificar(valAction)) {
-                vTimeStamp = clsBrlDb.Escalar(valCnn, valTrn, clsBrlDb.SqlModificar("MiBackupStts", _Columnas, "Secuencial"), Parametros(valItem));
-            } else if (valAction == eAccionSR.Eliminar) {
-                return clsBrlDb.Ejecutar(valCnn, valTrn, "DELETE FROM MiBackupStts WHERE Secuencial = @Secuencial", clsBrlDb.Prm("Secuencial", valItem.Secuencial)) > 0;
-            } else {
-                return false;
+            if (valAction == eAccionSR.Insertar && valItem.Secuencial <= 0) {
+                valItem.Secuencial = 1;
             }
-            if (vTimeStamp == null) {
-                return false;
+            object[] vFila = clsBrlDb.GrabarFila(valCnn, valTrn, valAction, "MiBackupStts", _Columnas, "Secuencial", Parametros(valItem));
+            if (vFila != null) {
+                valItem.fldTimeStamp = (long)vFila[1];
             }
-            valItem.fldTimeStamp = (long)vTimeStamp;
-            return true;
+            return vFila != null;
         }
 
         static NpgsqlParameter[] Parametros(MiBackupStts valItem) {

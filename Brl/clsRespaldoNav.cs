@@ -49,24 +49,14 @@ namespace Cyretra.Backup.Brl.MiBackup {
 
         #region Metodos
         static bool Grabar(NpgsqlConnection valCnn, NpgsqlTransaction valTrn, Respaldo valItem, eAccionSR valAction) {
-            object vTimeStamp;
-            if (clsBrlDb.EsInsertar(valAction)) {
-                if (string.IsNullOrWhiteSpace(valItem.ID)) {
-                    valItem.ID = Guid.NewGuid().ToString();
-                }
-                vTimeStamp = clsBrlDb.Escalar(valCnn, valTrn, clsBrlDb.SqlInsertar("Respaldo", _Columnas, "fldTimeStamp"), Parametros(valItem));
-            } else if (clsBrlDb.EsModificar(valAction)) {
-                vTimeStamp = clsBrlDb.Escalar(valCnn, valTrn, clsBrlDb.SqlModificar("Respaldo", _Columnas, "ID"), Parametros(valItem));
-            } else if (valAction == eAccionSR.Eliminar) {
-                return clsBrlDb.Ejecutar(valCnn, valTrn, "DELETE FROM Respaldo WHERE ID = @ID", clsBrlDb.Prm("ID", valItem.ID)) > 0;
-            } else {
-                return false;
+            if (valAction == eAccionSR.Insertar && string.IsNullOrWhiteSpace(valItem.ID)) {
+                valItem.ID = Guid.NewGuid().ToString();
             }
-            if (vTimeStamp == null) {
-                return false;
+            object[] vFila = clsBrlDb.GrabarFila(valCnn, valTrn, valAction, "Respaldo", _Columnas, "ID", Parametros(valItem));
+            if (vFila != null) {
+                valItem.fldTimeStamp = (long)vFila[1];
             }
-            valItem.fldTimeStamp = (long)vTimeStamp;
-            return true;
+            return vFila != null;
         }
 
         static NpgsqlParameter[] Parametros(Respaldo valItem) {

@@ -108,26 +108,16 @@ namespace Cyretra.Backup.Brl.MiBackup {
 
         #region Metodos
         static bool Grabar(NpgsqlConnection valCnn, NpgsqlTransaction valTrn, TareaProgramada valItem, eAccionSR valAction) {
-            object vTimeStamp;
-            if (clsBrlDb.EsInsertar(valAction)) {
-                if (string.IsNullOrWhiteSpace(valItem.ID)) {
-                    valItem.ID = Guid.NewGuid().ToString();
-                }
-                vTimeStamp = clsBrlDb.Escalar(valCnn, valTrn, clsBrlDb.SqlInsertar("TareaProgramada", _Columnas, "fldTimeStamp"), Parametros(valItem));
-            } else if (clsBrlDb.EsModificar(valAction)) {
-                vTimeStamp = clsBrlDb.Escalar(valCnn, valTrn, clsBrlDb.SqlModificar("TareaProgramada", _Columnas, "ID"), Parametros(valItem));
-            } else if (valAction == eAccionSR.Eliminar) {
-                // The details go with it (ON DELETE CASCADE).
-                return clsBrlDb.Ejecutar(valCnn, valTrn, "DELETE FROM TareaProgramada WHERE ID = @ID", clsBrlDb.Prm("ID", valItem.ID)) > 0;
-            } else {
-                return false;
+            if (valAction == eAccionSR.Insertar && string.IsNullOrWhiteSpace(valItem.ID)) {
+                valItem.ID = Guid.NewGuid().ToString();
             }
-            if (vTimeStamp == null) {
-                return false;
+            // A deleted task's details go with it (ON DELETE CASCADE).
+            object[] vFila = clsBrlDb.GrabarFila(valCnn, valTrn, valAction, "TareaProgramada", _Columnas, "ID", Parametros(valItem));
+            if (vFila != null && valAction != eAccionSR.Eliminar) {
+                valItem.fldTimeStamp = (long)vFila[1];
+                GrabarDetalles(valCnn, valTrn, valItem);
             }
-            valItem.fldTimeStamp = (long)vTimeStamp;
-            GrabarDetalles(valCnn, valTrn, valItem);
-            return true;
+            return vFila != null;
         }
 
         static void GrabarDetalles(NpgsqlConnection valCnn, NpgsqlTransaction valTrn, TareaProgramada valItem) {
