@@ -18,6 +18,7 @@ namespace Cyretra.Backup.MiBackup {
 	public static class clsVentanas {
 		public static int Abrir() {
 			clsProcesosDeNegocio.Registrar();
+			LibMessages.Notification.Register<Cliente>(clsProcesosDeNegocio.ActualizarOInsertarCliente, "ActualizarOInsertarCliente");
 			var vApp = new Application();
 			vApp.Resources.MergedDictionaries.Add(new ResourceDictionary() { Source = new Uri("/Cyretra.Backup.Uil.MiBackup;component/Views/Vistas.xaml", UriKind.Relative) });
 			RegistrarDialogos();

@@ -2,15 +2,19 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net.Http;
+using System.Text;
 using System.Threading.Tasks;
 using System.Xml.Linq;
 using Cyretra.Backup.Brl.MiBackup;
 using Cyretra.Backup.Ccl.MiBackup;
+using Cyretra.Backup.Uil.MiBackup.ViewModel;
 using LibCyretra.Aos.Base;
 using LibCyretra.Aos.Brl;
 using LibCyretra.Aos.UI.Mvvm.Messaging;
 using LibCyretra.Aos.UI.Mvvm.Helpers;
 using LibCyretra.Aos.UtilGen;
+using Newtonsoft.Json;
 
 namespace Cyretra.Backup.Uil.MiBackup {
 	/// <summary>
@@ -25,6 +29,19 @@ namespace Cyretra.Backup.Uil.MiBackup {
 			LibBusinessProcess.Register("DescargarRespaldoDesdeLaNube", DescargarRespaldoDesdeLaNube);
 			LibBusinessProcess.Register("CompartirRespaldo", CompartirRespaldo);
 			LibBusinessProcess.Register("EjecutarTareaProgramada", EjecutarTareaProgramada);
+		}
+
+		/// <summary>
+		/// Sends the customer that the settings screen saved to the portal; when the portal cannot
+		/// be reached, the next save sends it again.
+		/// </summary>
+		public static async void ActualizarOInsertarCliente(Cliente valCliente) {
+			try {
+				using (var vClient = new HttpClient() { BaseAddress = new Uri(DashboardViewModel.GetServerUrl()) }) {
+					await vClient.PostAsync("api/clientes", new StringContent(JsonConvert.SerializeObject(valCliente), Encoding.UTF8, "application/json"));
+				}
+			} catch (Exception) {
+			}
 		}
 
 		/// <summary>

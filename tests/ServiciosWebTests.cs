@@ -93,7 +93,7 @@ namespace MiBackup.Tests {
         }
 
         [Fact]
-        public void ElClienteSeBuscaPorSuIdFiscalEnElPortal() {
+        public void ElClienteSeBuscaPorSuIdFiscalEnElPortalYSeLeEnviaAlGuardar() {
             Guardar("portal/clientes/J123456789.json", "[\"Nómina\", \"Contabilidad\"]");
             var vCliente = new MiBackupSttsViewModel();
             vCliente.IdFiscalDelCliente = "J123456789";
@@ -104,6 +104,24 @@ namespace MiBackup.Tests {
             vCliente.IdFiscalDelCliente = "V987654321";
             Assert.True(Esperar(() => vCliente.ClienteCyretraLabel == MiBackupSttsViewModel.NoEsClienteCyretraLabel));
             Assert.False(vCliente.EsClienteCyretra);
+
+            LibMessages.Notification.Register<Cliente>(clsProcesosDeNegocio.ActualizarOInsertarCliente, "ActualizarOInsertarCliente");
+            LibMessages.EditViewModel.Register(vm => {
+                var vStts = (MiBackupSttsViewModel)vm;
+                vStts.RutaLocalDeRespaldo = @"C:\Respaldos";
+                vStts.IdFiscalDelCliente = "J123456789";
+                vStts.EnviarNotificaciones = true;
+                vStts.EmailParaNotificaciones = "operador@correo.com";
+                vStts.TelefonoParaNotificaciones = "+58 212 555 12 34";
+                vStts.ExecuteActionCommand.Execute(null);
+                return vStts.DialogResult == true;
+            });
+            new MiBackupSttsMngViewModel().UpdateCommand.Execute(null);
+            string vEnviado = Path.Combine(_Carpeta, "portal/clientes/datos/J123456789.json");
+            Assert.True(Esperar(() => File.Exists(vEnviado)));
+            JObject vDatos = JObject.Parse(File.ReadAllText(vEnviado));
+            Assert.Equal("operador@correo.com", (string)vDatos["Email"]);
+            Assert.Equal("Venezuela", (string)vDatos["Pais"]);
         }
 
         [Fact]

@@ -5,6 +5,7 @@
 //   portal/news.json                   put there by an operator: [{"Titulo","Mensaje","Fecha"}, ...]
 //   portal/clientes/<idFiscal>.json    put there by an operator: ["product name", ...]
 //   portal/boveda/<correo>.json        written by POST api/account/updateboveda
+//   portal/clientes/datos/<idFiscal>.json  written by POST api/clientes
 //   portal/compartidos/<guid>.json     written by POST api/mibackup/share
 //   <svc>/cuentas/<usuario>.txt        an account: an operator puts a file there whose whole content
 //                                      is the password (a trailing newline is ignored)
@@ -118,6 +119,13 @@ namespace MiBackup.Stubs.WebServer {
                 if (string.IsNullOrWhiteSpace(vCorreo)) return Error(400, "Falta el correo");
                 if (!NombreValido(vCorreo)) return Error(400, "Correo no válido");
                 Guardar(Path.Combine(vPortal, "boveda", vCorreo + ".json"), vObjeto.ToString());
+                return Json(200, new { ok = true });
+            }
+            if (vMetodo == "POST" && Es(valPartes, "api", "clientes")) {
+                JObject vObjeto = LeerObjeto(valPeticion);
+                string vIdFiscal = (vObjeto?.GetValue("IdFiscal", StringComparison.OrdinalIgnoreCase) as JValue)?.Value?.ToString();
+                if (string.IsNullOrWhiteSpace(vIdFiscal) || !NombreValido(vIdFiscal)) return Error(400, "Falta el identificador fiscal");
+                Guardar(Path.Combine(vPortal, "clientes", "datos", vIdFiscal + ".json"), vObjeto.ToString());
                 return Json(200, new { ok = true });
             }
             if (vMetodo == "POST" && Es(valPartes, "api", "mibackup", "share")) {
