@@ -302,7 +302,8 @@ namespace Cyretra.Backup.Uil.MiBackup.ViewModel {
             }
         }
         /// <summary>
-        /// Only cloud destinations (OneDrive, Google Drive, Dropbox) that require authorization count. Destinos
+        /// Only cloud destinations (OneDrive, Google Drive, Dropbox) that require authorization
+        /// count. Destinos
         /// must not be null here; ActualizarStatus only reads this after FaltaConfigurarDestinos
         /// has ruled that out.
         /// </summary>
