@@ -104,8 +104,10 @@ namespace Cyretra.Backup.Uil.MiBackup
 						// Second progress step of the pair computed for both mode.
 						_ProgressValue += _ProgressPercent;
 						LibMessages.BackgroundWorker.ReportProgress(_ProgressValue, "Creando archivo .zip de " + valDatabaseName, string.Empty, false, true);
-						vResult = vPdn.ExecuteRespaldoZip(vServidor, valDatabaseName, Path.Combine(valRutaLocalDeRespaldo, "Respaldos Zips"), ref vBackupFileName, ref vError);
-						NotifyBackupResult(vResult, valDatabaseName, vBackupFileName, vError, eTipoDeRespaldo.CompresorZip);
+						bool vResultZip = vPdn.ExecuteRespaldoZip(vServidor, valDatabaseName, Path.Combine(valRutaLocalDeRespaldo, "Respaldos Zips"), ref vBackupFileName, ref vError);
+						NotifyBackupResult(vResultZip, valDatabaseName, vBackupFileName, vError, eTipoDeRespaldo.CompresorZip);
+						// The database counts as backed up only when both files were made.
+						vResult = vResult && vResultZip;
 					}
 				});
 			} else {
@@ -154,22 +156,21 @@ namespace Cyretra.Backup.Uil.MiBackup
 				// Sizes are whole GB; a -1 from an unmatched drive counts as below the minimum.
 				if (vTotalHDDAvailableFreeSpace <= MinimunHDDFreeSpaceRequired) {
 					var vBorrarArchivoViejo = LibGlobalValues.Instance.GetAppMemInfo().GlobalValuesGetString("MiBackupStts", "BorrarRespaldosViejos");
-					// With the setting absent, no files are deleted and free space is rechecked.
+					// With the setting absent or false, no files are deleted and free space is
+					// rechecked.
 					if (!LibString.IsNullOrEmpty(vBorrarArchivoViejo, true)) {
-						// Setting present but false skips the check entirely and allows the
-						// backup.
 						if (LibConvert.SNToBool(vBorrarArchivoViejo)) {
 							// Counts every .bak except the 3 most recently accessed for this
 							// database.
 							double vReleasableSpace = GetTotalReleasableSpace(valRutaLocalDeRespaldo, valDatabase, 3);
 							// Deletes only if deletion would reach the minimum, so files are not
 							// removed for nothing.
-							if (((vTotalHDDAvailableFreeSpace - vReleasableSpace) < MinimunHDDFreeSpaceRequired)) {
+							if (((vTotalHDDAvailableFreeSpace + vReleasableSpace) < MinimunHDDFreeSpaceRequired)) {
 								return false;
 							}
 							DeleteOldFiles(valRutaLocalDeRespaldo, valDatabase, 3);
 						} else {
-							return true;
+							return vTotalHDDAvailableFreeSpace >= MinimunHDDFreeSpaceRequired;
 						}
 					}
 					vTotalHDDAvailableFreeSpace = GetTotalHDDAvailableFreeSpace(valRutaLocalDeRespaldo);
@@ -202,8 +203,8 @@ namespace Cyretra.Backup.Uil.MiBackup
 			double vResult = 0;
 			try {
 				Dictionary<string, DateTime> vFiles = new Dictionary<string, DateTime>();
-				// Prefix match: database "Ventas" also matches "Ventas2*.bak".
-				string vpattern = valDatabase + "*.bak";
+				// The database's own backups only: <database>_yyyyMMddHHmmss.bak.
+				string vpattern = valDatabase + "_??????????????.bak";
 				List<string> vMatchFiles = Directory.GetFiles(Path.Combine(valRutaLocalDeRespaldo, "BackedUp"), vpattern).ToList();
 				if (vMatchFiles != null) {
 					// Ordered by last access time, not write time.
@@ -227,7 +228,7 @@ namespace Cyretra.Backup.Uil.MiBackup
 		static void DeleteOldFiles(string valRutaLocalDeRespaldo, string valDatabase, int valCountOfNewestItemsToKeep) {
 			try {
 				Dictionary<string, DateTime> vFiles = new Dictionary<string, DateTime>();
-				string vpattern = valDatabase + "*.bak";
+				string vpattern = valDatabase + "_??????????????.bak";
 				// Same selection as GetTotalReleasableSpace, so the deleted files match the space
 				// that was estimated.
 				List<string> vMatchFiles = Directory.GetFiles(Path.Combine(valRutaLocalDeRespaldo, "BackedUp"), vpattern).ToList();

@@ -45,18 +45,21 @@ namespace MiBackup.Tests {
 
         /// <summary>
         /// Old backups of a database in BackedUp: all but the three most recently used count as
-        /// releasable and are the ones deleted; other databases' files stay.
+        /// releasable and are the ones deleted; the files of another database, even one whose name
+        /// starts with this one's, stay.
         /// </summary>
         [Fact]
         public void SoloSeLiberanLosRespaldosViejosDeLaBaseDeDatos() {
             string vRuta = CrearConfiguracion(true);
             string vBackedUp = Directory.CreateDirectory(Path.Combine(vRuta, "BackedUp")).FullName;
             for (int i = 0; i < 5; i++) {
-                string vArchivo = Path.Combine(vBackedUp, "nomina_2026010" + i + ".bak");
+                string vArchivo = Path.Combine(vBackedUp, "nomina_2026010" + i + "120000.bak");
                 File.WriteAllBytes(vArchivo, new byte[1024]);
                 File.SetLastAccessTime(vArchivo, DateTime.Now.AddDays(i - 10));
             }
-            File.WriteAllBytes(Path.Combine(vBackedUp, "ventas_20260101.bak"), new byte[1024]);
+            string vOtra = Path.Combine(vBackedUp, "nomina_sucursal_20260101120000.bak");
+            File.WriteAllBytes(vOtra, new byte[1024]);
+            File.SetLastAccessTime(vOtra, DateTime.Now.AddDays(-20));
             Type vManager = typeof(clsBackupManager);
             MethodInfo vLiberable = vManager.GetMethod("GetTotalReleasableSpace", BindingFlags.NonPublic | BindingFlags.Static);
             MethodInfo vBorrar = vManager.GetMethod("DeleteOldFiles", BindingFlags.NonPublic | BindingFlags.Static);
@@ -65,7 +68,7 @@ namespace MiBackup.Tests {
             vBorrar.Invoke(null, new object[] { vRuta, "nomina", 3 });
 
             Assert.Equal(2048 / 1073741824d, vGb);
-            Assert.Equal(new[] { "nomina_20260102.bak", "nomina_20260103.bak", "nomina_20260104.bak", "ventas_20260101.bak" },
+            Assert.Equal(new[] { "nomina_20260102120000.bak", "nomina_20260103120000.bak", "nomina_20260104120000.bak", "nomina_sucursal_20260101120000.bak" },
                 Directory.GetFiles(vBackedUp).Select(Path.GetFileName).OrderBy(n => n));
         }
 
