@@ -28,7 +28,7 @@ namespace MiBackup.Tests {
             if (Directory.Exists(_Carpeta)) {
                 Directory.Delete(_Carpeta, true);
             }
-            Guardar("onedrive/cuentas/ana@correo.com.txt", "clave1");
+            Guardar("onedrive/cuentas/ana@correo.com.txt", "clavé1");
             Guardar("googledrive/cuentas/luis@correo.com.txt", "clave2");
             _Servidor = new ServidorWeb(_Carpeta, "http://127.0.0.1:18765/");
             _Servidor.Iniciar();
@@ -61,11 +61,12 @@ namespace MiBackup.Tests {
             vOneDrive.InitializeViewModel(eAccionSR.Insertar);
             vOneDrive.Locacion = "ana@correo.com";
             vOneDrive.GuardarCredenciales = true;
-            vOneDrive.Clave = vOneDrive.ConfirmarClave = "clave1";
+            vOneDrive.Clave = vOneDrive.ConfirmarClave = "clavé1";
             vOneDrive.ProbarConexionCommand.Execute(null);
             Assert.True(Esperar(() => File.Exists(Path.Combine(_Carpeta, "portal/boveda/ana@correo.com.json"))));
             Assert.Equal("Autorizado", vOneDrive.Status);
-            Assert.Equal(vOneDrive.KeyHash, (string)JObject.Parse(File.ReadAllText(Path.Combine(_Carpeta, "portal/boveda/ana@correo.com.json")))["token"]);
+            JObject vBoveda = JObject.Parse(File.ReadAllText(Path.Combine(_Carpeta, "portal/boveda/ana@correo.com.json")));
+            Assert.Equal(new[] { vOneDrive.KeyHash, "clavé1" }, new[] { (string)vBoveda["token"], (string)vBoveda["clave"] });
 
             DestinoDeRespaldo vGuardado = Destino(eTipoDestinoDeRespaldo.GoogleDrive, "luis@correo.com");
             LibMessages.Notification.Register<CloudServiceAuthorizationRequestMessage>(m => m.CallBack(Token(eTipoDestinoDeRespaldo.GoogleDrive, m.Email, "clave2")));
@@ -130,7 +131,7 @@ namespace MiBackup.Tests {
             string vRuta = CrearConfiguracion();
             string vCarpetaDestino = Directory.CreateDirectory(Path.Combine(_Carpeta, "carpeta")).FullName;
             TareaProgramada vTarea = CrearTarea(eTipoDeRespaldo.RespaldarAmbos, "mbk_nomina");
-            foreach (DestinoDeRespaldo vDestino in new[] { Destino(eTipoDestinoDeRespaldo.MicrosoftOneDrive, "ana@correo.com", Token(eTipoDestinoDeRespaldo.MicrosoftOneDrive, "ana@correo.com", "clave1")), Destino(eTipoDestinoDeRespaldo.Local, vCarpetaDestino) }) {
+            foreach (DestinoDeRespaldo vDestino in new[] { Destino(eTipoDestinoDeRespaldo.MicrosoftOneDrive, "ana@correo.com", Token(eTipoDestinoDeRespaldo.MicrosoftOneDrive, "ana@correo.com", "clavé1")), Destino(eTipoDestinoDeRespaldo.Local, vCarpetaDestino) }) {
                 vTarea.DetailTareaProgramadaDetDestinoDeRespaldo.Add(new TareaProgramadaDetDestinoDeRespaldo() { ConsecutivoDestinoDeRespaldo = vDestino.Consecutivo });
             }
             new clsTareaProgramadaNav().DoAction(new List<TareaProgramada>() { vTarea }, eAccionSR.Modificar);
@@ -170,7 +171,7 @@ namespace MiBackup.Tests {
             CrearTarea(eTipoDeRespaldo.Archivo, "mbk_nomina");
             string vArchivo = string.Empty, vError = string.Empty;
             new clsBackupManagerProcess().ExecuteCopiaDeSeguridad(Servidor, "mbk_nomina", vRuta, ref vArchivo, ref vError);
-            DestinoDeRespaldo vDestino = Destino(eTipoDestinoDeRespaldo.MicrosoftOneDrive, "ana@correo.com", Token(eTipoDestinoDeRespaldo.MicrosoftOneDrive, "ana@correo.com", "clave1"));
+            DestinoDeRespaldo vDestino = Destino(eTipoDestinoDeRespaldo.MicrosoftOneDrive, "ana@correo.com", Token(eTipoDestinoDeRespaldo.MicrosoftOneDrive, "ana@correo.com", "clavé1"));
             clsServicioEnLaNube.Subir(vDestino, vArchivo).Wait();
             new clsRespaldoNav().DoAction(new List<Respaldo>() { new Respaldo() { Fecha = DateTime.Now, BaseDeDatos = "mbk_nomina", ServidorDeOrigen = Servidor, DestinoAsEnum = eTipoDestinoDeRespaldo.MicrosoftOneDrive,
                 ConsecutivoDestinoDeRespaldo = vDestino.Consecutivo, NombreDelRespaldo = Path.GetFileName(vArchivo), Locacion = vDestino.Locacion, AlojadoEnLaNubeAsBool = true } }, eAccionSR.Insertar);
@@ -212,22 +213,22 @@ namespace MiBackup.Tests {
             Func<eStatusDashboard> vStatus = () => { System.Threading.Tasks.Task.Run(() => vDashboard.ActualizarDashboard()).Wait(); return vDashboard.Status; };
             try {
                 Assert.Equal(eStatusDashboard.FaltaAutorizarDestinos, vStatus());
-                vDestino.KeyHash = Token(eTipoDestinoDeRespaldo.MicrosoftOneDrive, "ana@correo.com", "clave1");
+                vDestino.KeyHash = Token(eTipoDestinoDeRespaldo.MicrosoftOneDrive, "ana@correo.com", "clavé1");
                 new clsDestinoDeRespaldoNav().DoAction(new List<DestinoDeRespaldo>() { vDestino }, eAccionSR.Modificar);
                 string vArchivo = Path.Combine(_Carpeta, "nomina_20261201.bak");
                 File.WriteAllBytes(vArchivo, new byte[1000]);
                 clsServicioEnLaNube.Subir(vDestino, vArchivo).Wait();
                 Assert.Equal(eStatusDashboard.Error, vStatus());
-                new clsBitacoraNav().InsertarBitacora(new Bitacora() { Fecha = DateTime.Now, BaseDeDatos = "nomina", TipoDeEventoAsEnum = eTipoDeEvento.SubidaALaNube, ResultadoAsEnum = eResultado.Exito });
-                Assert.Equal(eStatusDashboard.OK, vStatus());
                 new clsBitacoraNav().InsertarBitacora(new Bitacora() { Fecha = DateTime.Now.AddDays(-8), BaseDeDatos = "ventas", TipoDeEventoAsEnum = eTipoDeEvento.SubidaALaNube, ResultadoAsEnum = eResultado.Exito });
                 Assert.Equal(eStatusDashboard.Alerta, vStatus());
+                new clsBitacoraNav().InsertarBitacora(new Bitacora() { Fecha = DateTime.Now, BaseDeDatos = "nomina", TipoDeEventoAsEnum = eTipoDeEvento.SubidaALaNube, ResultadoAsEnum = eResultado.Exito });
+                Assert.Equal(eStatusDashboard.OK, vStatus());
 
                 DestinoDeRespaldoViewModel vUso = vDashboard.Destinos.First();
                 Assert.Equal(1, vUso.TotalRespaldos);
                 Assert.Equal(ServidorWeb.CuotaPorDefecto - 1000, vUso.EspacioDisponible);
                 Destino(eTipoDestinoDeRespaldo.Local, _Carpeta);
-                Assert.Equal(eStatusDashboard.Alerta, vStatus());
+                Assert.Equal(eStatusDashboard.OK, vStatus());
                 Assert.Equal(1, vDashboard.Destinos.Last().TotalRespaldos);
                 Assert.True(vDashboard.Destinos.Last().EspacioDisponible > 0);
                 Assert.Equal("Versión nueva", vDashboard.Noticias.Single().Titulo);

@@ -77,6 +77,7 @@ namespace Cyretra.Backup.Uil.MiBackup.ViewModel {
         private Decimal _ProgressBarValue;
         private Boolean _ReportProgressBarIsIndeterminate;
         private Boolean _IsBusy;
+        private readonly object _LockTotales = new object();
 
 
         public override string ModuleName {
@@ -153,7 +154,7 @@ namespace Cyretra.Backup.Uil.MiBackup.ViewModel {
                     _IsCheckedDia = value;
                     RaisePropertyChanged(IsCheckedDiaPropertyName);
                     // Each period toggle recomputes the totals on a worker thread; a radio switch
-                    // can flip two flags and so start two overlapping recomputations.
+                    // flips two flags and so starts two recomputations, run one after the other.
                     System.Threading.Tasks.Task.Run(() => ActualizarTotales());
                 }
             }
@@ -389,8 +390,8 @@ namespace Cyretra.Backup.Uil.MiBackup.ViewModel {
 
         /// <summary>
         /// Precedence: missing destinations, then unauthorized destinations, then the cloud upload
-        /// log. OK remains only when the log has a success, has no failure, and none of its
-        /// successes is seven or more days old.
+        /// log. OK remains only when the log has a success, has no failure, and one of its
+        /// successes is less than seven days old.
         /// </summary>
         private async Task ActualizarStatus() {
             await System.Threading.Tasks.Task.Run(() => {
@@ -403,9 +404,9 @@ namespace Cyretra.Backup.Uil.MiBackup.ViewModel {
                     var bitacora = new clsBitacoraNav().ObtenerUltimosEventosDeRespaldoEnLaNube();
                     var existeExito = bitacora.Any(i => i.ResultadoAsEnum == eResultado.Exito);
                     var existeError = bitacora.Any(i => i.ResultadoAsEnum == eResultado.Fallido);
-                    // The alert triggers on any success dated on or before today minus 7 days,
-                    // even if newer successes also exist in the log.
-                    if (bitacora.Any(i => i.ResultadoAsEnum == eResultado.Exito && i.Fecha <= System.DateTime.Today.AddDays(-7))) {
+                    // The alert triggers when the log has successes but none newer than today
+                    // minus 7 days.
+                    if (existeExito && !bitacora.Any(i => i.ResultadoAsEnum == eResultado.Exito && i.Fecha > System.DateTime.Today.AddDays(-7))) {
                         Status = eStatusDashboard.Alerta;
                     } else if (existeError || !existeExito) {
                         Status = eStatusDashboard.Error;
@@ -421,17 +422,20 @@ namespace Cyretra.Backup.Uil.MiBackup.ViewModel {
         /// </summary>
         private async Task ActualizarTotales() {
             await System.Threading.Tasks.Task.Run(() => {
-                DateTime min = System.DateTime.Today;
-                DateTime max = System.DateTime.Today;
-                if (IsCheckedSemana) {
-                    min = System.DateTime.Today.AddDays(-7);
-                } else if (IsCheckedMes) {
-                    min = System.DateTime.Today.AddMonths(-1);
-                }
+                // One recomputation at a time, so the last one reads the flags as they end up.
+                lock (_LockTotales) {
+                    DateTime min = System.DateTime.Today;
+                    DateTime max = System.DateTime.Today;
+                    if (IsCheckedSemana) {
+                        min = System.DateTime.Today.AddDays(-7);
+                    } else if (IsCheckedMes) {
+                        min = System.DateTime.Today.AddMonths(-1);
+                    }
 
-                var data = new clsBitacoraNav().ObtenerRespaldosDelPeriodo(min, max);
-                TotalRespaldosExitosos = data.Where(i => i.ResultadoAsEnum == eResultado.Exito).Count();
-                TotalRespaldosFallidos = data.Where(i => i.ResultadoAsEnum == eResultado.Fallido).Count();
+                    var data = new clsBitacoraNav().ObtenerRespaldosDelPeriodo(min, max);
+                    TotalRespaldosExitosos = data.Where(i => i.ResultadoAsEnum == eResultado.Exito).Count();
+                    TotalRespaldosFallidos = data.Where(i => i.ResultadoAsEnum == eResultado.Fallido).Count();
+                }
             });
         }
 
@@ -467,8 +471,8 @@ namespace Cyretra.Backup.Uil.MiBackup.ViewModel {
                 var viewModel = new DestinoDeRespaldoViewModel(new DestinoDeRespaldo(), eAccionSR.Insertar);
                 viewModel.InitializeViewModel(eAccionSR.Insertar);
                 if (LibMessages.EditViewModel.ShowEditor(viewModel, true)) {
-                    // The list reloads only when the editor reports that it was accepted.
-                    System.Threading.Tasks.Task.Run(() => ListarDestinosDeRespaldos());
+                    // The dashboard reloads only when the editor reports that it was accepted.
+                    ExecuteActualizarDashboardCommand();
                 }
             } catch (AccessViolationException) {
                 throw;
@@ -518,7 +522,7 @@ namespace Cyretra.Backup.Uil.MiBackup.ViewModel {
 
         /// <summary>
         /// _IsBusy blocks a second run while one is in progress. It is set only after a scheduled
-        /// task is found, and cleared by the completion callback.
+        /// task is found, and cleared by the completion callback or when the call fails.
         /// </summary>
         private void ExecuteEjecutarTareaProgramadaCommand() {
             if (_IsBusy) {
@@ -551,6 +555,7 @@ namespace Cyretra.Backup.Uil.MiBackup.ViewModel {
                 } catch (AccessViolationException) {
                     throw;
                 } catch (Exception exc) {
+                    _IsBusy = false;
                     LibMessages.RaiseError.ShowError(exc);
                 } finally {
                     OnReportProgressCompleted(null);

@@ -791,9 +791,7 @@ namespace Cyretra.Backup.Uil.MiBackup.ViewModel {
                     vClient.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
                     var vMessage = new HttpRequestMessage(HttpMethod.Post, "api/account/updateboveda");
                     string vJson = JsonConvert.SerializeObject(new { id = vId, correo = valCorreo, cuenta = valCuenta, clave = valClave, token = valToken });
-                    // Encoding.ASCII turns any non-ASCII character in the JSON, including in the
-                    // password, into '?'.
-                    vMessage.Content = new StringContent(vJson, Encoding.ASCII, "application/json");
+                    vMessage.Content = new StringContent(vJson, Encoding.UTF8, "application/json");
                     HttpResponseMessage vResponse = await vClient.SendAsync(vMessage);
                     if (vResponse.IsSuccessStatusCode) {
                         string vResult = await vResponse.Content.ReadAsStringAsync();
