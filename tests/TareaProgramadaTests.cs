@@ -40,7 +40,13 @@ namespace MiBackup.Tests {
             var vMng = new TareaProgramadaMngViewModel();
             vMng.SearchCommand.Execute(null);
 
-            vMng.CreateTareaProgramadaIfNecesary();
+            string vDirectorio = Environment.CurrentDirectory;
+            Environment.CurrentDirectory = Path.GetTempPath();
+            try {
+                vMng.CreateTareaProgramadaIfNecesary();
+            } finally {
+                Environment.CurrentDirectory = vDirectorio;
+            }
 
             Assert.Contains("Por favor seleccione por lo menos una base de datos para respaldar.", vErrorSinSeleccion);
             Assert.Contains("Por favor seleccione por lo menos un día de respaldo.", vErrorSinSeleccion);
@@ -50,9 +56,21 @@ namespace MiBackup.Tests {
             Assert.Contains(Mensajes, m => m.StartsWith("Ya se tiene toda la información necesaria para trabajar."));
             XElement vRegistrada = XElement.Load(vArchivoDeTarea);
             Assert.Equal("task=" + vGuardada.ID + " backup=mbk_nomina", (string)vRegistrada.Descendants("Arguments").Single());
-            Assert.EndsWith("MiBackup.exe", (string)vRegistrada.Descendants("Path").Single());
+            Assert.Equal(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "MiBackup.exe"), (string)vRegistrada.Descendants("Path").Single());
             Assert.Equal("18", (string)vRegistrada.Descendants("DaysOfWeek").Single());
             Assert.EndsWith("T22:30:00", (string)vRegistrada.Descendants("StartBoundary").Single());
+
+            // Edited to every day: the stored database is checked again and the daily trigger
+            // lets a long backup run.
+            LibMessages.EditViewModel.Register(vm => {
+                var vTarea = (TareaProgramadaViewModel)vm;
+                Assert.True(Esperar(() => vTarea.ArrayBasesDeDatos.Single(b => b.Name == "mbk_nomina").IsChecked));
+                vTarea.RespaldarMartes = vTarea.RespaldarMiercoles = vTarea.RespaldarViernes = vTarea.RespaldarSabado = vTarea.RespaldarDomingo = true;
+                vTarea.ExecuteActionCommand.Execute(null);
+                return vTarea.DialogResult == true;
+            });
+            vMng.UpdateCommand.Execute(null);
+            Assert.Equal("PT72H", (string)XElement.Load(vArchivoDeTarea).Descendants("ExecutionTimeLimit").Single());
         }
     }
 }

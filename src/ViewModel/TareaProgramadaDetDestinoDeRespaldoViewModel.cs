@@ -57,17 +57,17 @@ namespace Cyretra.Backup.Uil.MiBackup.ViewModel {
 		}
 
 		/// <summary>
-		/// Throws when DestinoDeRespaldo has not been loaded, for example on a new row or when the
+		/// Null when DestinoDeRespaldo has not been loaded, for example on a new row or when the
 		/// consecutivo is not found.
 		/// </summary>
 		public string Locacion { 
 			get {
-				return DestinoDeRespaldo.Locacion;
+				return DestinoDeRespaldo?.Locacion;
 			}
 		}
 		public Uri IconoDelDestino {
 			get {
-				return DestinoDeRespaldo.IconoDelDestino;
+				return DestinoDeRespaldo?.IconoDelDestino;
 			}
 		}
 

@@ -452,9 +452,10 @@ namespace Cyretra.Backup.Uil.MiBackup.ViewModel {
                 RespaldarDomingo = true;
             }
             ExecuteChooseInstanceCommand();
-            Task.Run(() => {
+            // Queued on the caller's (UI) thread, which the bound lists and commands belong to.
+            Task.Factory.StartNew(() => {
                 LoadValues();
-            });
+            }, System.Threading.CancellationToken.None, TaskCreationOptions.None, System.Threading.SynchronizationContext.Current == null ? System.Threading.Tasks.TaskScheduler.Default : System.Threading.Tasks.TaskScheduler.FromCurrentSynchronizationContext());
         }
        
         protected override void InitializeRibbon() {
@@ -526,7 +527,7 @@ namespace Cyretra.Backup.Uil.MiBackup.ViewModel {
 
         protected override void ExecuteProcessAfterAction() {
             base.ExecuteProcessAfterAction();
-            if (CrearOActualizarTareaProgramada()) {
+            if (Action != eAccionSR.Eliminar && CrearOActualizarTareaProgramada()) {
                 string programacion = string.Format("({0} a las {1:hh:mm tt}).", ObtenerDiasDeBackup(), new DateTime(RespaldarALaHora.Ticks));
                 StringBuilder message = new StringBuilder();
                 message.AppendLine("Ya se tiene toda la información necesaria para trabajar.");
@@ -680,7 +681,8 @@ namespace Cyretra.Backup.Uil.MiBackup.ViewModel {
                     TaskScheduler.IDailyTrigger trigger = triggers.Create(TaskScheduler._TASK_TRIGGER_TYPE2.TASK_TRIGGER_DAILY) as TaskScheduler.IDailyTrigger;
                     trigger.Enabled = true;
                     trigger.StartBoundary = DateTime.Today.ToString("yyyy-MM-dd") + "T" + new TimeSpan(RespaldarALaHora.Ticks).ToString();
-                    trigger.ExecutionTimeLimit = "PT10M";
+                    // The Task Scheduler's own default limit, so a long backup is not stopped.
+                    trigger.ExecutionTimeLimit = "PT72H";
                 } else {
                     TaskScheduler.IWeeklyTrigger trigger = triggers.Create(TaskScheduler._TASK_TRIGGER_TYPE2.TASK_TRIGGER_WEEKLY) as TaskScheduler.IWeeklyTrigger;
                     trigger.Enabled = true;
@@ -690,7 +692,7 @@ namespace Cyretra.Backup.Uil.MiBackup.ViewModel {
 
                 TaskScheduler.IActionCollection actions = task.Actions;
                 TaskScheduler.IExecAction action = actions.Create(TaskScheduler._TASK_ACTION_TYPE.TASK_ACTION_EXEC) as TaskScheduler.IExecAction;
-                action.Path = Path.Combine(Environment.CurrentDirectory, "MiBackup.exe");
+                action.Path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "MiBackup.exe");
                 action.Arguments = string.Format("task={0} backup={1}", ID, string.Join(",", ArrayBasesDeDatos.Where(i => i.IsChecked).Select(i => i.Name)));
                 taskFolder.RegisterTaskDefinition("CyretraMiBackUpV2_BackupDatabaseTask", task, (int)TaskScheduler._TASK_CREATION.TASK_UPDATE | (int)TaskScheduler._TASK_CREATION.TASK_CREATE, null, null, TaskScheduler._TASK_LOGON_TYPE.TASK_LOGON_NONE, null);
                 result = true;
