@@ -26,5 +26,21 @@ namespace MiBackup.Tests {
             Assert.Equal(3, vLineas.Length);
             Assert.Contains(";SubidaALaNube;Fallido;segundo linea;nomina;0 KB;0 seg.;", vLineas[1]);
         }
+
+        [Fact]
+        public void UnaExportacionQueFallaMuestraElError() {
+            new clsBitacoraNav().InsertarBitacora(new Bitacora() { Fecha = DateTime.Now, BaseDeDatos = "ventas", TipoDeEventoAsEnum = eTipoDeEvento.Respaldo, ResultadoAsEnum = eResultado.ExitoEnCopiaDeSeguridad });
+            string vArchivo = Path.Combine(LibDefGen.DataPath(LibDefGen.ProgramInfo.ProgramInitials), "Bitácora de Mi-BackÚp.csv");
+            File.Delete(vArchivo);
+            Directory.CreateDirectory(vArchivo);
+            try {
+                new BitacoraMngViewModel().ExportarExcelCommand.Execute(null);
+
+                Assert.Single(Errores);
+                Assert.Empty(Mensajes);
+            } finally {
+                Directory.Delete(vArchivo);
+            }
+        }
     }
 }

@@ -153,7 +153,8 @@ namespace Cyretra.Backup.Uil.MiBackup.ViewModel
                     sw.WriteLine(string.Join(";", VisibleColumns.Select(p => p.Header)));                    
                     foreach (T vItem in valItems)
                     {
-                        string[] line = VisibleColumns.Select(p => LibString.Replace(LibString.Replace(LibReflection.GetPropertyValue<string>(vItem, p.DisplayMemberPath), Environment.NewLine, " "), "\n", " ")).ToArray();
+                        string[] line = VisibleColumns.Select(p => LibString.Replace(LibString.Replace(LibReflection.GetPropertyValue<string>(vItem, p.DisplayMemberPath), Environment.NewLine, " "), "\n", " "))
+                            .Select(v => v != null && (v.Contains(";") || v.Contains("\"")) ? "\"" + v.Replace("\"", "\"\"") + "\"" : v).ToArray();
                         sw.WriteLine(string.Join(";", line));
                     }
                     result = true;
@@ -161,7 +162,7 @@ namespace Cyretra.Backup.Uil.MiBackup.ViewModel
             }
             catch (Exception)
             {
-                result = false;
+                throw;
             }
 
             return result;

@@ -403,13 +403,20 @@ namespace Cyretra.Backup.Uil.MiBackup.ViewModel {
             }
             LibWebClientBase webClient = new LibWebClientBase();
             List<string> listProduct = await webClient.GetProductByIdFiscalAsync(valIdFiscalDelCliente);
+            // An answer for an ID that has since changed is dropped; the newer lookup sets the
+            // status.
+            if (valIdFiscalDelCliente != Model.IdFiscalDelCliente) {
+                return;
+            }
             if (listProduct == null || listProduct.Count == 0) {
                 EsClienteCyretra = false;
                 IsVisibleProductInfo = false;
-                // The not-a-customer label is set only for Venezuela. Other countries keep the
-                // label they had.
+                // The not-a-customer label is shown only for Venezuela. Other countries show no
+                // label.
                 if (LibDefGen.ProgramInfo.IsCountryVenezuela()) {
                     ClienteCyretraLabel = NoEsClienteCyretraLabel;
+                } else {
+                    ClienteCyretraLabel = string.Empty;
                 }
                 ProductList = string.Empty;
                 return;

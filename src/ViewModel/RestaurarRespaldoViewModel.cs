@@ -74,7 +74,7 @@ namespace Cyretra.Backup.Uil.MiBackup.ViewModel {
         }
         public double TamanoDelRespaldo {
             get{
-                return RespaldoModel.TamanoDelRespaldo / (1024 * 1024);
+                return RespaldoModel.TamanoDelRespaldo / (1024d * 1024);
             }
         }
         public string NombreDelRespaldo {
