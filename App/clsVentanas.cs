@@ -105,7 +105,7 @@ namespace Cyretra.Backup.MiBackup {
 				var vTarea = new TareaProgramadaMngViewModel();
 				vTarea.SearchCommand.Execute(null);
 				vContenido.Content = vTarea;
-				vTarea.CreateTareaProgramadaIfNecesary();
+				vTarea.CreateTareaProgramadaIfNecessary();
 				return vTarea;
 			});
 			vModulo("Respaldos", () => {

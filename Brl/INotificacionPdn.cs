@@ -1,5 +1,5 @@
 namespace Cyretra.Backup.Brl.MiBackup {
     public interface INotificacionPdn {
-        bool EnviadaNotifcacionAlOperador(string valServidor, string valBaseDeDatos, string valMensaje, out string outMensaje);
+        bool EnviadaNotificacionAlOperador(string valServidor, string valBaseDeDatos, string valMensaje, out string outMensaje);
     }
 }

@@ -13,7 +13,7 @@ namespace Cyretra.Backup.Brl.MiBackup {
         /// FalloEnCopiaDeSeguridad) for valBaseDeDatos; outMensaje says so. valServidor is not
         /// recorded: the log has no column for it. A failure to write the entry throws.
         /// </summary>
-        public bool EnviadaNotifcacionAlOperador(string valServidor, string valBaseDeDatos, string valMensaje, out string outMensaje) {
+        public bool EnviadaNotificacionAlOperador(string valServidor, string valBaseDeDatos, string valMensaje, out string outMensaje) {
             DateTime vAhora = DateTime.Now;
             Bitacora vBitacora = new Bitacora {
                 Fecha = vAhora,

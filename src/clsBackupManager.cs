@@ -19,7 +19,7 @@ namespace Cyretra.Backup.Uil.MiBackup
 	/// </summary>
 	public class clsBackupManager
 	{
-		const double MinimunHDDFreeSpaceRequired = 20;
+		const double MinimumHDDFreeSpaceRequired = 20;
 		static int _ProgressPercent;
 		static int _ProgressValue;
     
@@ -57,10 +57,10 @@ namespace Cyretra.Backup.Uil.MiBackup
 						// databases.
 						if (!AssertHDDAvailableFreeSpace(vRutaLocalDeRespaldo, vDatabase)) {
 							string vMsg = "No se cumple con las condiciones mínimas de espacio en disco. Asegúrese que posee al menos  "
-													+ MinimunHDDFreeSpaceRequired + " GB libres en disco.";
+													+ MinimumHDDFreeSpaceRequired + " GB libres en disco.";
 							System.Text.StringBuilder vMensajeNotificacion = new System.Text.StringBuilder();
 							vMensajeNotificacion.AppendLine("Mi Backúp: No pudo realizar el respaldo, su espacio en disco local es insuficiente");
-							vMensajeNotificacion.AppendLine("Para solventar: Ingrese a la máquina donde está configurado el servicio Mi Backúp y asegúrese que tenga al menos " + MinimunHDDFreeSpaceRequired + " GB libres");
+							vMensajeNotificacion.AppendLine("Para solventar: Ingrese a la máquina donde está configurado el servicio Mi Backúp y asegúrese que tenga al menos " + MinimumHDDFreeSpaceRequired + " GB libres");
 							InsertarNotificacionAOperador(vMensajeNotificacion.ToString(), vDatabase);
 							// Throwing stops the remaining databases after the operator has been
 							// notified.
@@ -154,7 +154,7 @@ namespace Cyretra.Backup.Uil.MiBackup
 			try {
 				long vTotalHDDAvailableFreeSpace = GetTotalHDDAvailableFreeSpace(valRutaLocalDeRespaldo);
 				// Sizes are whole GB; a -1 from an unmatched drive counts as below the minimum.
-				if (vTotalHDDAvailableFreeSpace <= MinimunHDDFreeSpaceRequired) {
+				if (vTotalHDDAvailableFreeSpace <= MinimumHDDFreeSpaceRequired) {
 					var vBorrarArchivoViejo = LibGlobalValues.Instance.GetAppMemInfo().GlobalValuesGetString("MiBackupStts", "BorrarRespaldosViejos");
 					// With the setting absent or false, no files are deleted and free space is
 					// rechecked.
@@ -165,16 +165,16 @@ namespace Cyretra.Backup.Uil.MiBackup
 							double vReleasableSpace = GetTotalReleasableSpace(valRutaLocalDeRespaldo, valDatabase, 3);
 							// Deletes only if deletion would reach the minimum, so files are not
 							// removed for nothing.
-							if (((vTotalHDDAvailableFreeSpace + vReleasableSpace) < MinimunHDDFreeSpaceRequired)) {
+							if (((vTotalHDDAvailableFreeSpace + vReleasableSpace) < MinimumHDDFreeSpaceRequired)) {
 								return false;
 							}
 							DeleteOldFiles(valRutaLocalDeRespaldo, valDatabase, 3);
 						} else {
-							return vTotalHDDAvailableFreeSpace >= MinimunHDDFreeSpaceRequired;
+							return vTotalHDDAvailableFreeSpace >= MinimumHDDFreeSpaceRequired;
 						}
 					}
 					vTotalHDDAvailableFreeSpace = GetTotalHDDAvailableFreeSpace(valRutaLocalDeRespaldo);
-					if (vTotalHDDAvailableFreeSpace < MinimunHDDFreeSpaceRequired) {
+					if (vTotalHDDAvailableFreeSpace < MinimumHDDFreeSpaceRequired) {
 						return false;
 					}
 				}
@@ -266,7 +266,7 @@ namespace Cyretra.Backup.Uil.MiBackup
 				ITareaProgramadaPdn vPdn = new clsTareaProgramadaNav();
 				string vServidor = vPdn.ObtenerNombreDelServidor(vTareaProgramadaID, valBaseDeDatos);
 				INotificacionPdn vPdnNotif = new clsNotificacionProcess();
-				vPdnNotif.EnviadaNotifcacionAlOperador(vServidor, valBaseDeDatos, valMensaje, out vMesg);
+				vPdnNotif.EnviadaNotificacionAlOperador(vServidor, valBaseDeDatos, valMensaje, out vMesg);
 			} catch (Exception) {
 			}
 		}

@@ -43,7 +43,7 @@ namespace MiBackup.Tests {
             string vDirectorio = Environment.CurrentDirectory;
             Environment.CurrentDirectory = Path.GetTempPath();
             try {
-                vMng.CreateTareaProgramadaIfNecesary();
+                vMng.CreateTareaProgramadaIfNecessary();
             } finally {
                 Environment.CurrentDirectory = vDirectorio;
             }

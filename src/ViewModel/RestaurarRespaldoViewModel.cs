@@ -228,7 +228,7 @@ namespace Cyretra.Backup.Uil.MiBackup.ViewModel {
                             LibMessages.MessageBox.Alert(this, "No se pudo descargar el archivo de respaldo.", ModuleName);
                         }
                     } else {
-                        RestaurarRepaldo(RespaldoDescargado);
+                        RestaurarRespaldo(RespaldoDescargado);
                     }
 
                     IsDownloading = false;
@@ -325,7 +325,7 @@ namespace Cyretra.Backup.Uil.MiBackup.ViewModel {
             return vResult;
         }
 
-        private void RestaurarRepaldo(string valFilePath) {
+        private void RestaurarRespaldo(string valFilePath) {
             if (LibString.IsNullOrEmpty(valFilePath, true))
                 return;
 

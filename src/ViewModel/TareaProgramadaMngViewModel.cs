@@ -149,7 +149,7 @@ namespace Cyretra.Backup.Uil.MiBackup.ViewModel {
         /// <summary>
         /// Opens the editor only when a task is loaded and reports that it needs updating.
         /// </summary>
-        public void CreateTareaProgramadaIfNecesary() {
+        public void CreateTareaProgramadaIfNecessary() {
             if (CurrentItem != null && CurrentItem.IsRequiredUpdate()) {
                 ExecuteUpdateCommand();
             }

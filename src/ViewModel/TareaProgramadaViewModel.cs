@@ -796,13 +796,13 @@ namespace Cyretra.Backup.Uil.MiBackup.ViewModel {
                 }
             }
         }
-        private bool _IsChechinAll = false;
+        private bool _IsCheckingAll = false;
 
         private DatabaseViewModel RegisterIsCheckedChanged(DatabaseViewModel valViewModel) {
             if(valViewModel != null) {
                 valViewModel.PropertyChanged += (s, e) => {
                     try {
-                        if(!_IsChechinAll && e.PropertyName.S1IsEqualToS2("IsChecked")) {
+                        if(!_IsCheckingAll && e.PropertyName.S1IsEqualToS2("IsChecked")) {
                             int vCountCheck = ArrayBasesDeDatos.Where(i => i.IsChecked == true).Count();
                             if(vCountCheck > 0 && vCountCheck != ArrayBasesDeDatos.Count) {
                                 AllDatabaseAreSelected = null;
@@ -837,9 +837,9 @@ namespace Cyretra.Backup.Uil.MiBackup.ViewModel {
                     if(AllDatabaseAreSelected.HasValue) {
                         vIsChecked = AllDatabaseAreSelected.Value;
                     }
-                    _IsChechinAll = true;
+                    _IsCheckingAll = true;
                     ArrayBasesDeDatos.ToList().ForEach(i => i.IsChecked = vIsChecked);
-                    _IsChechinAll = false;
+                    _IsCheckingAll = false;
                 }
             }
         }
