@@ -37,11 +37,11 @@ namespace Cyretra.Backup.Uil.MiBackup
 				if (!LibIO.DirExists(vRutaLocalDeRespaldo)) {
 					LibIO.CreateDir(vRutaLocalDeRespaldo);
 				}
-				eTipoDeRespaldo valTipoDeRespaldo = GetTipoDeRespaldo();
+				eTipoDeRespaldo vTipoDeRespaldo = GetTipoDeRespaldo();
 				// Integer division: with 3 databases each step is 33, so progress ends at 99, not
 				// 100.
 				_ProgressPercent = 100 / valDatabases.Length;
-				if (valTipoDeRespaldo == eTipoDeRespaldo.RespaldarAmbos) {
+				if (vTipoDeRespaldo == eTipoDeRespaldo.RespaldarAmbos) {
 					// Both modes report twice per database; 3 databases give steps of 16.
 					_ProgressPercent = 100 / (valDatabases.Length * 2);
 				}
@@ -66,7 +66,7 @@ namespace Cyretra.Backup.Uil.MiBackup
 							// notified.
 							throw new LibCyretra.Aos.Catching.CyretraAlertException(vMsg);
 						}
-						vResult = await BackupDatabase(vDatabase, vRutaLocalDeRespaldo, valTipoDeRespaldo);
+						vResult = await BackupDatabase(vDatabase, vRutaLocalDeRespaldo, vTipoDeRespaldo);
 						if (vResult) {
 							vRespaldoAlMenosUna = true;
 						}

@@ -529,10 +529,10 @@ namespace Cyretra.Backup.Uil.MiBackup.ViewModel {
                 LibMessages.MessageBox.Alert(this, "Ya se está ejecutando el respaldo de sus bases de datos, por favor espere.", "Respaldar");
             } else {
                 try {
-                    var destinos = new clsTareaProgramadaNav().ObtenerTareasProgramadas();
-                    if (destinos != null && destinos.Count > 0) {
+                    var tareasProgramadas = new clsTareaProgramadaNav().ObtenerTareasProgramadas();
+                    if (tareasProgramadas != null && tareasProgramadas.Count > 0) {
                         // Only the first scheduled task is executed.
-                        var tareaProgramada = destinos.FirstOrDefault<TareaProgramada>();
+                        var tareaProgramada = tareasProgramadas.FirstOrDefault<TareaProgramada>();
                         if (tareaProgramada != null) {
                             _IsBusy = true;
                             LibBusinessProcessMessage message = new LibBusinessProcessMessage() {

@@ -38,11 +38,11 @@ namespace Cyretra.Backup.Uil.MiBackup.ViewModel {
 		/// whatever action the list uses.
 		/// </summary>
 		protected override TareaProgramadaDetBaseDeDatosViewModel CreateNewElement(TareaProgramadaDetBaseDeDatos valModel) {
-			TareaProgramadaDetBaseDeDatos valItemModel = valModel;
-			if (valItemModel == null) {
-				valItemModel = new TareaProgramadaDetBaseDeDatos();
+			TareaProgramadaDetBaseDeDatos vItemModel = valModel;
+			if (vItemModel == null) {
+				vItemModel = new TareaProgramadaDetBaseDeDatos();
 			}
-			return new TareaProgramadaDetBaseDeDatosViewModel(Master, valItemModel, eAccionSR.Insertar);
+			return new TareaProgramadaDetBaseDeDatosViewModel(Master, vItemModel, eAccionSR.Insertar);
 		}
 
 		/// <summary>

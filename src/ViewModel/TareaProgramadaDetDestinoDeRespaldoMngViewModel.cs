@@ -37,11 +37,11 @@ namespace Cyretra.Backup.Uil.MiBackup.ViewModel {
 		/// A null model becomes an empty destination row. New rows always use Insertar.
 		/// </summary>
 		protected override TareaProgramadaDetDestinoDeRespaldoViewModel CreateNewElement(TareaProgramadaDetDestinoDeRespaldo valModel) {
-			TareaProgramadaDetDestinoDeRespaldo valItemModel = valModel;
-			if (valItemModel == null) {
-				valItemModel = new TareaProgramadaDetDestinoDeRespaldo();
+			TareaProgramadaDetDestinoDeRespaldo vItemModel = valModel;
+			if (vItemModel == null) {
+				vItemModel = new TareaProgramadaDetDestinoDeRespaldo();
 			}
-			return new TareaProgramadaDetDestinoDeRespaldoViewModel(Master, valItemModel, eAccionSR.Insertar);
+			return new TareaProgramadaDetDestinoDeRespaldoViewModel(Master, vItemModel, eAccionSR.Insertar);
 		}
 
 		/// <summary>

@@ -30,11 +30,11 @@ namespace Cyretra.Backup.Uil.MiBackup.ViewModel {
             // Only new inserts with no name get a sequential name, e.g. three loaded items give
             // "Tarea #4"; with no item list the name is "Tarea #1".
             if (LibString.IsNullOrEmpty(tareaProgramada.Nombre) && valAction == eAccionSR.Insertar) {
-                int temp = 1;
+                int vNumeroDeTarea = 1;
                 if (Items != null) {
-                    temp = Items.Count + 1;
+                    vNumeroDeTarea = Items.Count + 1;
                 }
-                tareaProgramada.Nombre = string.Format("Tarea #" + temp);
+                tareaProgramada.Nombre = "Tarea #" + vNumeroDeTarea;
             }
             return new TareaProgramadaViewModel(this, tareaProgramada, valAction);
         }

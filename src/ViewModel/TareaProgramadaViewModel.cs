@@ -394,17 +394,17 @@ namespace Cyretra.Backup.Uil.MiBackup.ViewModel {
         #region Validaciones
         public override string Error {
             get {
-                List<string> m_errors = new List<string>(BuildValidationErrors());
+                List<string> vErrors = new List<string>(BuildValidationErrors());
                 if (ArrayBasesDeDatos == null || !ArrayBasesDeDatos.Any(i => i.IsChecked)) {
-                    m_errors.Add("Por favor seleccione por lo menos una base de datos para respaldar.");
+                    vErrors.Add("Por favor seleccione por lo menos una base de datos para respaldar.");
                 }
                 if (DestinoDeRespaldoManager == null || !DestinoDeRespaldoManager.Any(i => i.Seleccionado)) {
-                    m_errors.Add("Por favor seleccione por lo menos un destino del respaldo.");
+                    vErrors.Add("Por favor seleccione por lo menos un destino del respaldo.");
                 }
                 if (!SeleccionadoAlmenosUnDia()) {
-                    m_errors.Add("Por favor seleccione por lo menos un día de respaldo.");
+                    vErrors.Add("Por favor seleccione por lo menos un día de respaldo.");
                 }
-                return string.Join(Environment.NewLine, m_errors);
+                return string.Join(Environment.NewLine, vErrors);
             }
         }
         #endregion Validaciones
@@ -597,9 +597,9 @@ namespace Cyretra.Backup.Uil.MiBackup.ViewModel {
                         if (vDefaultDataSource != null && vDefaultDataSource.Length > 1) {
                             vInstanceName = vDefaultDataSource[1];
                         }
-                        var tmpServidor = ArrayInstances.Where(i => i == vInstanceName).FirstOrDefault();
-                        if (!LibString.IsNullOrEmpty(tmpServidor, true)) {
-                            Servidor = tmpServidor;
+                        var vServidor = ArrayInstances.Where(i => i == vInstanceName).FirstOrDefault();
+                        if (!LibString.IsNullOrEmpty(vServidor, true)) {
+                            Servidor = vServidor;
                         } else {
                             Servidor = ArrayInstances[0];
                         }
