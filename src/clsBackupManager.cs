@@ -137,8 +137,6 @@ namespace Cyretra.Backup.Uil.MiBackup
 		public static string GetRutaLocalDeRespaldo() {
 
 			string vRutaLocalDeRespaldo;
-			LibGpParams vParams = new LibGpParams();
-			vParams.AddInInteger("Secuencial", 1);
 			IMiBackupSttsPdn vPdn = new clsMiBackupSttsNav();
 			if (vPdn.ChooseCurrent()) {
 				vRutaLocalDeRespaldo = LibGlobalValues.Instance.GetAppMemInfo().GlobalValuesGetString("MiBackupStts", "RutaLocalDeRespaldo");
@@ -249,7 +247,7 @@ namespace Cyretra.Backup.Uil.MiBackup
 			// Falls back to both backup types if the setting cannot be read.
 			eTipoDeRespaldo vResult = eTipoDeRespaldo.RespaldarAmbos;
 			try {
-				vResult = ((ITareaProgramadaPdn)new clsTareaProgramadaNav()).GetTipoDeRespaldoActual();
+				vResult = new clsTareaProgramadaNav().GetTipoDeRespaldoActual();
 			} catch (Exception) {
 			}
 			return vResult;

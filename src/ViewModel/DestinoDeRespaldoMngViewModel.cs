@@ -105,7 +105,7 @@ namespace Cyretra.Backup.Uil.MiBackup.ViewModel {
 			try { 
 				var viewModel = CreateNewElement(new DestinoDeRespaldo(), eAccionSR.Insertar);
 				viewModel.InitializeViewModel(eAccionSR.Insertar);
-				if (this.ShowEditor((DestinoDeRespaldoViewModel)viewModel, true)) {
+				if (this.ShowEditor(viewModel, true)) {
 					SearchItems();
 				}
 			} catch (AccessViolationException) {
@@ -151,8 +151,7 @@ namespace Cyretra.Backup.Uil.MiBackup.ViewModel {
 		}
 
 		protected DestinoDeRespaldoViewModel CreateNewElementForChangeAutorizar(DestinoDeRespaldo valModel, eAccionSR valAction) {
-			var viewModel = new DestinoDeRespaldoViewModel(valModel, valAction);
-			return viewModel;
+			return new DestinoDeRespaldoViewModel(valModel, valAction);
 		}
 
 		#region ExecuteAutorizarCommand

@@ -464,8 +464,8 @@ namespace Cyretra.Backup.Uil.MiBackup.ViewModel {
             }
             LibGpParams vArgs = new LibGpParams();
             vArgs.AddInInteger("Consecutivo", valModel.Consecutivo);
-            return ((IEnumerable<Cyretra.Backup.Ccl.MiBackup.DestinoDeRespaldo>)BusinessComponent.GetData(
-             eProcessMessageType.ProcessWithResult, "DestinoDeRespaldoGET", vArgs.Get())).FirstOrDefault();
+            return BusinessComponent.GetData(
+             eProcessMessageType.ProcessWithResult, "DestinoDeRespaldoGET", vArgs.Get()).FirstOrDefault();
         } //FindCurrentRecord
 
         protected override ILibBusinessComponentWithSearch<IList<Cyretra.Backup.Ccl.MiBackup.DestinoDeRespaldo>, IList<Cyretra.Backup.Ccl.MiBackup.DestinoDeRespaldo>> GetBusinessComponent() {
@@ -717,7 +717,7 @@ namespace Cyretra.Backup.Uil.MiBackup.ViewModel {
         private bool ElDestinoEstaEnUso() {
             bool vResult = false;
             try {
-                vResult = ((IDestinoDeRespaldoPdn)new clsDestinoDeRespaldoNav()).DestinoEnUso(this.Model.Consecutivo);
+                vResult = new clsDestinoDeRespaldoNav().DestinoEnUso(this.Model.Consecutivo);
             } catch (AccessViolationException) {
                 throw;
             } catch (Exception vEx) {
@@ -792,10 +792,7 @@ namespace Cyretra.Backup.Uil.MiBackup.ViewModel {
                     var vMessage = new HttpRequestMessage(HttpMethod.Post, "api/account/updateboveda");
                     string vJson = JsonConvert.SerializeObject(new { id = vId, correo = valCorreo, cuenta = valCuenta, clave = valClave, token = valToken });
                     vMessage.Content = new StringContent(vJson, Encoding.UTF8, "application/json");
-                    HttpResponseMessage vResponse = await vClient.SendAsync(vMessage);
-                    if (vResponse.IsSuccessStatusCode) {
-                        string vResult = await vResponse.Content.ReadAsStringAsync();
-                    }
+                    await vClient.SendAsync(vMessage);
                 }
             } catch (Exception) {
             }

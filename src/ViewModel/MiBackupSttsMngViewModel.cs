@@ -6,7 +6,6 @@ using System.Linq;
 using Cyretra.Backup.Ccl.MiBackup;
 using Cyretra.Backup.Brl.MiBackup;
 using LibCyretra.Aos.Base.Report;
-using System.Text;
 
 namespace Cyretra.Backup.Uil.MiBackup.ViewModel {
     /// <summary>
@@ -86,13 +85,12 @@ namespace Cyretra.Backup.Uil.MiBackup.ViewModel {
         private MiBackupStts FindCurrentRecord() {
             MiBackupStts result = null;
             try {
-                LibGpParams Params = new LibGpParams();
-                result = BusinessComponent.GetData(eProcessMessageType.SpName, "MiBackupSttsGET", (StringBuilder)null).FirstOrDefault();
+                result = BusinessComponent.GetData(eProcessMessageType.SpName, "MiBackupSttsGET", null).FirstOrDefault();
                 // On first run there is no row yet. A default row is inserted and read again.
                 if (result == null && ((IMiBackupSttsPdn)BusinessComponent).InsertDefaultRecord()) {
                     // First() throws if the insert reported success but the read still finds
                     // nothing. The catch below shows that error and returns null.
-                    result = BusinessComponent.GetData(eProcessMessageType.SpName, "MiBackupSttsGET", (StringBuilder)null).First();
+                    result = BusinessComponent.GetData(eProcessMessageType.SpName, "MiBackupSttsGET", null).First();
                 }
             }
             catch (System.AccessViolationException) {

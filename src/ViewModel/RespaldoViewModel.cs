@@ -214,7 +214,7 @@ namespace Cyretra.Backup.Uil.MiBackup.ViewModel {
             }
             LibGpParams vParam = new LibGpParams();
             vParam.AddInString("ID", valModel.ID, 50);
-            return ((clsRespaldoNav)BusinessComponent).GetData(eProcessMessageType.SpName, "RespaldoGET", vParam.Get()).FirstOrDefault();
+            return BusinessComponent.GetData(eProcessMessageType.SpName, "RespaldoGET", vParam.Get()).FirstOrDefault();
         }
 
         protected override ILibBusinessComponentWithSearch<System.Collections.Generic.IList<Respaldo>, System.Collections.Generic.IList<Respaldo>> GetBusinessComponent() {

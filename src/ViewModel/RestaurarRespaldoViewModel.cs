@@ -195,7 +195,7 @@ namespace Cyretra.Backup.Uil.MiBackup.ViewModel {
 
                 // The overwrite question is asked only when the original name is kept. Restoring
                 // under another name skips the existence check.
-                if (!RestaurarConOtroNombre && ((IBackupManagerPdn)new clsBackupManagerProcess()).ExisteBaseDeDatos(ServidorDestino, NombreParaRestaurar)) {
+                if (!RestaurarConOtroNombre && new clsBackupManagerProcess().ExisteBaseDeDatos(ServidorDestino, NombreParaRestaurar)) {
                     string vMsg = string.Format("La base de datos {0} ya existe y la misma será sobrescrita.\n\n¿Desea continuar con la restauración?", NombreParaRestaurar);
                     if (!LibMessages.MessageBox.YesNo(this, vMsg, ModuleName))
                         return;
@@ -252,7 +252,7 @@ namespace Cyretra.Backup.Uil.MiBackup.ViewModel {
 
             // The last argument is true when the original name is kept. It tells the backup
             // manager to restore over the source database instead of creating a new one.
-            return ((IBackupManagerPdn)new clsBackupManagerProcess()).ExecuteRestaurarRespaldo(
+            return new clsBackupManagerProcess().ExecuteRestaurarRespaldo(
                 valBackupPath, ServidorDestino, BaseDeDatos,
                 NombreParaRestaurar, !RestaurarConOtroNombre, ref valError
             );

@@ -92,7 +92,6 @@ namespace Cyretra.Backup.Uil.MiBackup.ViewModel {
         TareaProgramada FindCurrentRecord() {
             TareaProgramada result = null;
             try {
-                LibGpParams param = new LibGpParams();
                 result = BusinessComponent.GetData(eProcessMessageType.SpName, "TareaProgramadaGET", null, true).FirstOrDefault();
                 if (result == null && ((ITareaProgramadaPdn)BusinessComponent).InsertDefaultRecord()) {
                     // First rather than FirstOrDefault: once a default record was reported

@@ -96,7 +96,7 @@ namespace Cyretra.Backup.Uil.MiBackup.ViewModel {
             }
             LibGpParams vParam = new LibGpParams();
             vParam.AddInString("ID", valModel.ID, 50);
-            return ((ILibBusinessMasterComponent<IList<TareaProgramada>, IList<TareaProgramada>>)BusinessComponent).GetData(eProcessMessageType.SpName, "TareaProgramadaGET", vParam.Get(), UseDetail).FirstOrDefault();
+            return BusinessComponent.GetData(eProcessMessageType.SpName, "TareaProgramadaGET", vParam.Get(), UseDetail).FirstOrDefault();
         }
 
         #region Propiedades de la Clase
@@ -582,8 +582,7 @@ namespace Cyretra.Backup.Uil.MiBackup.ViewModel {
         }
         private void ExecuteChooseInstanceCommand() {
             try {
-                List<string> instances = clsBrlLibs.ListLocalSqlInstances();
-                ArrayInstances = instances.ToArray();
+                ArrayInstances = clsBrlLibs.ListLocalSqlInstances().ToArray();
                 if (ArrayInstances != null && ArrayInstances.Length > 0) {
                     if (DetailTareaProgramadaDetBaseDeDatos != null && DetailTareaProgramadaDetBaseDeDatos.HasItems) {
                         TareaProgramadaDetBaseDeDatosViewModel vDatabase = DetailTareaProgramadaDetBaseDeDatos.Items.FirstOrDefault();
@@ -782,7 +781,7 @@ namespace Cyretra.Backup.Uil.MiBackup.ViewModel {
                 vClave = ClaveSQLServer.SymDecryptDES();
             } catch(Exception) {
             }
-            string[] result = (new clsMiBackupSttsNav() as IMiBackupSttsPdn).GetBasesDeDatosDelServidor(Servidor, UseSqlAuthentication, UsuarioSQLServer, vClave);
+            string[] result = new clsMiBackupSttsNav().GetBasesDeDatosDelServidor(Servidor, UseSqlAuthentication, UsuarioSQLServer, vClave);
             if (result != null && result.Length > 0) {
                 ArrayBasesDeDatos = new ObservableCollection<DatabaseViewModel>(result.Select(i => RegisterIsCheckedChanged(new DatabaseViewModel() { Name = i })).ToList());
             }
@@ -833,10 +832,7 @@ namespace Cyretra.Backup.Uil.MiBackup.ViewModel {
         private void OnAllDatabaseAreSelectedChanged() {
             if(ArrayBasesDeDatos != null) {
                 if(AllDatabaseAreSelected.HasValue) {
-                    bool vIsChecked = false;
-                    if(AllDatabaseAreSelected.HasValue) {
-                        vIsChecked = AllDatabaseAreSelected.Value;
-                    }
+                    bool vIsChecked = AllDatabaseAreSelected.Value;
                     _IsCheckingAll = true;
                     ArrayBasesDeDatos.ToList().ForEach(i => i.IsChecked = vIsChecked);
                     _IsCheckingAll = false;
