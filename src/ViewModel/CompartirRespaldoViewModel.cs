@@ -93,7 +93,7 @@ namespace Cyretra.Backup.Uil.MiBackup.ViewModel
             RibbonData.TabDataCollection[0].GroupDataCollection[0].ControlDataCollection.Insert(0, CompartirRibbonButton());
         }
         #endregion
-        #region Metodos Generados
+        #region Metodos
 
         /// <summary>
         /// The command is never disabled.

@@ -138,7 +138,7 @@ namespace Cyretra.Backup.Uil.MiBackup.ViewModel {
             }
         }
 
-        [LibRequired(ErrorMessage = "El campo Email para notificaciones es requerido.",IsEnabledPropertyName = "EnviarNotificaciones")]
+        [LibRequired(ErrorMessage = "El campo Email para notificaciones es requerido.",IsEnabledPropertyName = EnviarNotificacionesPropertyName)]
         [RegularExpression(@"^(?("")(""[^""]+?""@)|(([0-9a-z]((\.(?!\.))|[-!#\$%&'\*\+/=\?\^`\{\}\|~\w])*)(?<=[0-9a-z])@))(?(\[)(\[(\d{1,3}\.){3}\d{1,3}\])|(([0-9a-z][-\w]*[0-9a-z]*\.)+[a-z0-9]{2,17}))$", ErrorMessage = "Email inválido")]
         public string EmailParaNotificaciones {
             get {
@@ -152,7 +152,7 @@ namespace Cyretra.Backup.Uil.MiBackup.ViewModel {
                 }
             }
         }
-        [LibRequired(ErrorMessage = "El campo Teléfono para notificaciones es requerido.", IsEnabledPropertyName = "EnviarNotificaciones")]
+        [LibRequired(ErrorMessage = "El campo Teléfono para notificaciones es requerido.", IsEnabledPropertyName = EnviarNotificacionesPropertyName)]
         [RegularExpression(@"\+?\d{0,2} ?\(?\d{3}\)?[ -.]?\d{3}[ -.]?\d{2}[ -.]?\d{2}$", ErrorMessage = "Teléfono inválido")]
         public string TelefonoParaNotificaciones {
             get {

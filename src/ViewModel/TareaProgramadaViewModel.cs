@@ -801,7 +801,7 @@ namespace Cyretra.Backup.Uil.MiBackup.ViewModel {
             if(valViewModel != null) {
                 valViewModel.PropertyChanged += (s, e) => {
                     try {
-                        if(!_IsCheckingAll && e.PropertyName.S1IsEqualToS2("IsChecked")) {
+                        if(!_IsCheckingAll && e.PropertyName.S1IsEqualToS2(DatabaseViewModel.IsCheckedPropertyName)) {
                             int vCountCheck = ArrayBasesDeDatos.Where(i => i.IsChecked == true).Count();
                             if(vCountCheck > 0 && vCountCheck != ArrayBasesDeDatos.Count) {
                                 AllDatabaseAreSelected = null;
