@@ -45,7 +45,7 @@ namespace Cyretra.Backup.Uil.MiBackup.Views
             };
         }
 
-        private void pupup_Opened(object sender, EventArgs e)
+        private void popup_Opened(object sender, EventArgs e)
         {
             try
             {
